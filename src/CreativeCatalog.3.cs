@@ -23,16 +23,6 @@ namespace ValheimCreativeMenu
         Other
     }
 
-    internal enum EntryKind
-    {
-        /// <summary>An inventory item.</summary>
-        Item,
-        /// <summary>An object to place in the world.</summary>
-        Piece,
-        /// <summary>A creature to spawn around the player.</summary>
-        Creature
-    }
-
     /// <summary>
     /// One catalogue entry.
     /// </summary>

@@ -215,7 +215,7 @@ namespace ValheimCreativeMenu
                         result.Add(Finish(new CatalogEntry
                         {
                             Kind = EntryKind.Piece,
-                            Category = dlc.Length > 0 ? Category.Dlc : Category.Furniture,
+                            Category = dlc.Length > 0 ? Category.Dlc : Category.Pieces,
                             Prefab = go,
                             PrefabName = go.name,
                             DisplayName = Loc(piece.m_name, go.name),

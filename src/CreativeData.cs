@@ -9,6 +9,33 @@ using UnityEngine;
 
 namespace ValheimCreativeMenu
 {
+    /// <summary>Catalogue groups, in sidebar order; Favorites, Recents and All come first.</summary>
+    internal enum Category
+    {
+        Favorites,
+        Recents,
+        All,
+        WeaponsTools,
+        Armor,
+        Consumables,
+        Materials,
+        Pieces,
+        Nature,
+        Creatures,
+        Bosses,
+        Dlc
+    }
+
+    internal enum EntryKind
+    {
+        /// <summary>An inventory item.</summary>
+        Item,
+        /// <summary>An object to place in the world.</summary>
+        Piece,
+        /// <summary>A creature to spawn around the player.</summary>
+        Creature
+    }
+
     // One clickable menu tile, backed by a real game prefab. Entries with a WorldPrefab
     // attach that world object when placed.
     internal sealed class CatalogEntry

@@ -16,6 +16,9 @@ using UnityEngine.UI;
 
 namespace ValheimCreativeMenu
 {
+    /// <summary>Phases of a cell drag: OnBeginDrag (left button only), OnDrag and OnEndDrag.</summary>
+    internal enum DragPhase { Begin, Move, End }
+
     // The virtualized inventory grid.
     //
     // This grid draws only the rows currently in view from a small fixed pool of

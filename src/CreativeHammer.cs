@@ -403,7 +403,7 @@ namespace ValheimCreativeMenu
 
             // Optional debug logging of the source item's full hierarchy, to see which nodes hold
             // effects.
-            if (CreativeMenuPlugin.HammerEffectsDebug.Value)
+            if (CreativeMenuPlugin.FullLogs)
             {
                 DumpHierarchy(source.transform, 0);
             }

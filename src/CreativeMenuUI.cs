@@ -19,6 +19,9 @@ using UnityEngine.UI;
 
 namespace ValheimCreativeMenu
 {
+    /// <summary>Origin filter of the grid: everything, the game's own entries, or other mods'.</summary>
+    internal enum SourceFilter { All, Vanilla, Mods }
+
     /// <summary>
     /// The creative menu, built from nothing but Unity UI primitives.
     ///

@@ -1,0 +1,58 @@
+// Stand-in of the game's Localization: a word table that replaces $tokens, the selected language and bound-key names.
+using System.Collections.Generic;
+using System.Text;
+
+/// <summary>Translates "$token" words from a table; an unknown token shows as its name without '$'.</summary>
+public partial class Localization
+{
+    private static Localization s_instance;
+
+    private readonly Dictionary<string, string> m_words = new Dictionary<string, string>();
+    private string m_language = "English";
+
+    public static Localization instance => s_instance ?? (s_instance = new Localization());
+
+    public string GetSelectedLanguage() => m_language;
+
+    /// <summary>Host-facing: selects the game's language (e.g. "French").</summary>
+    public void SetLanguage(string language)
+    {
+        m_language = string.IsNullOrEmpty(language) ? "English" : language;
+    }
+
+    /// <summary>Host-facing: adds or replaces a word; the key is the token without '$' (e.g. "item_wood").</summary>
+    public void AddWord(string key, string text)
+    {
+        m_words[key.TrimStart('$')] = text;
+    }
+
+    /// <summary>Replaces every $token (letters, digits, '_') with its word.</summary>
+    public string Localize(string text)
+    {
+        if (string.IsNullOrEmpty(text) || text.IndexOf('$') < 0) return text;
+        var sb = new StringBuilder(text.Length);
+        int i = 0;
+        while (i < text.Length)
+        {
+            int end = i + 1;
+            while (text[i] == '$' && end < text.Length && (char.IsLetterOrDigit(text[end]) || text[end] == '_')) end++;
+            if (text[i] != '$' || end == i + 1)
+            {
+                sb.Append(text[i]);
+                i++;
+                continue;
+            }
+            string token = text.Substring(i + 1, end - i - 1);
+            sb.Append(m_words.TryGetValue(token, out string word) ? word : token);
+            i = end;
+        }
+        return sb.ToString();
+    }
+
+    /// <summary>Name of the key bound to a game button; empty when unbound and emptyNoKey, else the button name.</summary>
+    public string GetBoundKeyString(string buttonName, bool emptyNoKey = false)
+    {
+        string key = ZInput.GetBoundKeyName(buttonName);
+        return key.Length > 0 || emptyNoKey ? key : buttonName;
+    }
+}

@@ -1,0 +1,349 @@
+// Stand-in of the game's host program: the commands it reads, one a line (listed in README).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using BepInEx.Logging;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Object = UnityEngine.Object;
+
+namespace Host
+{
+    public sealed partial class Session
+    {
+        private static readonly Regex Tags = new Regex("<[^>]*>");
+
+        /// <summary>Carries out one command line and returns what it prints.</summary>
+        public string Run(string line)
+        {
+            string[] words = line.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0) return string.Empty;
+            string arg = words.Length > 1 ? words[1].Trim() : string.Empty;
+            try
+            {
+                return Execute(words[0].ToLowerInvariant(), arg);
+            }
+            catch (Exception e)
+            {
+                return "error: " + e.Message;
+            }
+        }
+
+        private string Execute(string command, string arg)
+        {
+            switch (command)
+            {
+                case "frame": Frames(arg.Length > 0 ? int.Parse(arg) : 1); return "ok";
+                case "wait": Wait(float.Parse(arg, CultureInfo.InvariantCulture)); return "ok";
+                case "key": return PressKey(arg, press: true, release: true);
+                case "keydown": return PressKey(arg, press: true, release: false);
+                case "keyup": return PressKey(arg, press: false, release: true);
+                case "button": return PressButton(arg);
+                case "mouse": return PressMouse(arg);
+                case "click": return Click(arg);
+                case "hover": return Hover(arg);
+                case "drag": return Drag(arg);
+                case "type": return Type(arg);
+                case "enter": return Enter();
+                case "cheat": return Console.instance.TryRunCommand(arg) ? "ok" : "unknown cheat";
+                case "craft": return Craft(arg);
+                case "equip": return Equip(arg);
+                case "spawn": return SpawnPrefab(arg);
+                case "move": return MovePlayer(arg);
+                case "language": Localization.instance.SetLanguage(arg); return "ok";
+                case "ui": return VisibleUi();
+                case "messages": return string.Join("\n", MessageHud.instance.GetMessages());
+                case "inventory": return InventoryText();
+                case "objects": return ObjectsText(arg);
+                case "player": return PlayerText();
+                case "env": return EnvText();
+                case "log": return LogText(arg);
+                default: return "unknown command " + command;
+            }
+        }
+
+        private static KeyCode ParseKey(string name)
+        {
+            return (KeyCode)Enum.Parse(typeof(KeyCode), name, true);
+        }
+
+        /// <summary>Presses keys (a "+"-joined chord such as LeftControl+Z) for one frame, or holds/releases them.</summary>
+        private string PressKey(string arg, bool press, bool release)
+        {
+            KeyCode[] keys = arg.Split('+').Select(ParseKey).ToArray();
+            if (press)
+            {
+                foreach (KeyCode key in keys) Input.SetKey(key, true);
+                Frames(1);
+            }
+            if (release)
+            {
+                foreach (KeyCode key in keys) Input.SetKey(key, false);
+                Frames(1);
+            }
+            return "ok";
+        }
+
+        /// <summary>Presses a game button (ZInput's name, e.g. BuildMenu, Attack, Remove) for one frame.</summary>
+        private string PressButton(string name)
+        {
+            ZInput.SetButton(name, true);
+            Frames(1);
+            ZInput.SetButton(name, false);
+            Frames(1);
+            return "ok";
+        }
+
+        /// <summary>"mouse left|right|middle [x y]": a mouse click at that screen point, outside the UI.</summary>
+        private string PressMouse(string arg)
+        {
+            string[] parts = arg.Split(' ');
+            int button = ButtonIndex(parts[0]);
+            if (parts.Length >= 3)
+                Input.mousePosition = new Vector3(float.Parse(parts[1], CultureInfo.InvariantCulture), float.Parse(parts[2], CultureInfo.InvariantCulture), 0f);
+            Input.SetMouseButton(button, true);
+            Frames(1);
+            Input.SetMouseButton(button, false);
+            Frames(1);
+            return "ok";
+        }
+
+        private static int ButtonIndex(string name)
+        {
+            switch (name)
+            {
+                case "right": return 1;
+                case "middle": return 2;
+                default: return 0;
+            }
+        }
+
+        /// <summary>"click TARGET [left|right|middle|double]": a pointer click on a UI object.</summary>
+        private string Click(string arg)
+        {
+            string how = "left";
+            foreach (string suffix in new[] { " left", " right", " middle", " double" })
+            {
+                if (arg.EndsWith(suffix, StringComparison.Ordinal))
+                {
+                    how = suffix.Trim();
+                    arg = arg.Substring(0, arg.Length - suffix.Length);
+                }
+            }
+            GameObject target = FindUi(arg);
+            if (target == null) return "no UI object " + arg;
+            PointerEventData.InputButton button = how == "right" ? PointerEventData.InputButton.Right
+                : how == "middle" ? PointerEventData.InputButton.Middle : PointerEventData.InputButton.Left;
+            EventSystem.current.Click(target, button, how == "double" ? 2 : 1);
+            Frames(1);
+            return "ok";
+        }
+
+        private string Hover(string arg)
+        {
+            GameObject target = FindUi(arg);
+            if (target == null) return "no UI object " + arg;
+            EventSystem.current.Hover(target);
+            Frames(1);
+            return "ok";
+        }
+
+        /// <summary>"drag SOURCE -> TARGET": drags a UI object and drops it on another.</summary>
+        private string Drag(string arg)
+        {
+            string[] parts = arg.Split(new[] { "->" }, StringSplitOptions.None);
+            GameObject source = FindUi(parts[0].Trim());
+            GameObject target = parts.Length > 1 ? FindUi(parts[1].Trim()) : null;
+            if (source == null || target == null) return "no UI object " + arg;
+            EventSystem.current.Drag(source, target);
+            Frames(1);
+            return "ok";
+        }
+
+        /// <summary>"type FIELD text": focuses an input field and types the text into it.</summary>
+        private string Type(string arg)
+        {
+            int space = arg.IndexOf(' ');
+            string name = space < 0 ? arg : arg.Substring(0, space);
+            string text = space < 0 ? string.Empty : arg.Substring(space + 1);
+            GameObject target = FindUi(name);
+            TMP_InputField field = target != null ? target.GetComponentInParent<TMP_InputField>() : null;
+            if (field == null) return "no input field " + name;
+            field.ActivateInputField();
+            _focused = field;
+            Frames(1);
+            field.Type(text);
+            Frames(1);
+            return "ok";
+        }
+
+        private TMP_InputField _focused;
+
+        /// <summary>Enter in the field last typed into.</summary>
+        private string Enter()
+        {
+            if (_focused == null) return "no field has focus";
+            _focused.Submit();
+            _focused = null;
+            Frames(1);
+            return "ok";
+        }
+
+        /// <summary>Finds an active UI object by its name, a Parent/Child path, or its label text.</summary>
+        public GameObject FindUi(string what)
+        {
+            List<GameObject> active = Engine.AllObjects.Where(go => go != null && go.activeInHierarchy && go.GetComponentInParent<Canvas>() != null).ToList();
+            string[] path = what.Split('/');
+            foreach (GameObject go in active)
+            {
+                if (go.name == path[path.Length - 1] && MatchesPath(go.transform.parent, path, path.Length - 2)) return go;
+            }
+            foreach (GameObject go in active)
+            {
+                TMP_Text text = go.GetComponent<TMP_Text>();
+                if (text != null && Tags.Replace(text.text ?? string.Empty, string.Empty).Trim() == what) return go;
+            }
+            return null;
+        }
+
+        private static bool MatchesPath(Transform parent, string[] path, int index)
+        {
+            for (; index >= 0; index--)
+            {
+                while (parent != null && parent.name != path[index]) parent = parent.parent;
+                if (parent == null) return false;
+                parent = parent.parent;
+            }
+            return true;
+        }
+
+        private string Craft(string name)
+        {
+            Recipe recipe = ObjectDB.m_recipes.FirstOrDefault(r => r.m_item != null && r.m_item.name == name);
+            if (recipe == null) return "no recipe for " + name;
+            return Player.CraftItem(recipe) ? "crafted " + name : "cannot craft " + name;
+        }
+
+        private string Equip(string name)
+        {
+            ItemDrop.ItemData item = Player.GetInventory().GetAllItems().FirstOrDefault(i => i.m_dropPrefab != null && i.m_dropPrefab.name == name);
+            if (item == null) return "no " + name + " in the inventory";
+            if (Player.IsItemEquiped(item)) Player.UnequipItem(item);
+            else Player.EquipItem(item);
+            Frames(1);
+            return Player.IsItemEquiped(item) ? "equipped " + name : "unequipped " + name;
+        }
+
+        /// <summary>"spawn PREFAB [x y z]": puts a prefab in the world (in front of the player by default).</summary>
+        private string SpawnPrefab(string arg)
+        {
+            string[] parts = arg.Split(' ');
+            GameObject prefab = Scene.GetPrefab(parts[0]);
+            if (prefab == null) return "no prefab " + parts[0];
+            Vector3 pos = parts.Length >= 4 ? ParseVector(parts, 1) : Player.transform.position + Player.transform.forward * 3f;
+            GameObject go = Object.Instantiate(prefab, pos, Quaternion.identity);
+            Frames(1);
+            return "spawned " + go.name;
+        }
+
+        /// <summary>"move x y z [yaw]": puts the player there, looking along the yaw in degrees.</summary>
+        private string MovePlayer(string arg)
+        {
+            string[] parts = arg.Split(' ');
+            Player.transform.position = ParseVector(parts, 0);
+            if (parts.Length > 3) Player.transform.rotation = Quaternion.Euler(0f, float.Parse(parts[3], CultureInfo.InvariantCulture), 0f);
+            Frames(1);
+            return "ok";
+        }
+
+        private static Vector3 ParseVector(string[] parts, int start)
+        {
+            return new Vector3(float.Parse(parts[start], CultureInfo.InvariantCulture), float.Parse(parts[start + 1], CultureInfo.InvariantCulture), float.Parse(parts[start + 2], CultureInfo.InvariantCulture));
+        }
+
+        /// <summary>Every visible text of the UI, one a line, with the name of the object that shows it.</summary>
+        public string VisibleUi()
+        {
+            var sb = new StringBuilder();
+            foreach (GameObject go in Engine.AllObjects)
+            {
+                if (go == null || !go.activeInHierarchy) continue;
+                TMP_Text text = go.GetComponent<TMP_Text>();
+                if (text == null || string.IsNullOrEmpty(text.text) || go.GetComponentInParent<Canvas>() == null) continue;
+                sb.Append('[').Append(go.name).Append("] ").AppendLine(Tags.Replace(text.text, string.Empty));
+            }
+            return sb.ToString().TrimEnd();
+        }
+
+        public string InventoryText()
+        {
+            var sb = new StringBuilder();
+            foreach (ItemDrop.ItemData item in Player.GetInventory().GetAllItems())
+            {
+                sb.Append(item.m_dropPrefab != null ? item.m_dropPrefab.name : item.m_shared.m_name)
+                    .Append(" x").Append(item.m_stack).Append(" q").Append(item.m_quality).Append(" v").Append(item.m_variant)
+                    .AppendLine(item.m_equipped ? " equipped" : string.Empty);
+            }
+            return sb.ToString().TrimEnd();
+        }
+
+        /// <summary>The objects in the world (not UI, not prefabs) whose name holds the filter.</summary>
+        public string ObjectsText(string filter)
+        {
+            var sb = new StringBuilder();
+            foreach (ZNetView view in Object.FindObjectsOfType<ZNetView>())
+            {
+                GameObject go = view.gameObject;
+                if (!go.activeInHierarchy || (filter.Length > 0 && go.name.IndexOf(filter, StringComparison.OrdinalIgnoreCase) < 0)) continue;
+                Vector3 p = go.transform.position;
+                sb.Append(go.name).Append(" at ").Append(F(p.x)).Append(' ').Append(F(p.y)).Append(' ').Append(F(p.z))
+                    .Append(" scale ").Append(F(go.transform.localScale.x));
+                Character character = go.GetComponent<Character>();
+                if (character != null) sb.Append(" level ").Append(character.GetLevel()).Append(" health ").Append(F(character.GetHealth()))
+                    .Append(go.GetComponent<Tameable>() != null && go.GetComponent<Tameable>().IsTamed() ? " tamed" : string.Empty);
+                sb.AppendLine();
+            }
+            return sb.ToString().TrimEnd();
+        }
+
+        private static string F(float v)
+        {
+            return v.ToString("0.##", CultureInfo.InvariantCulture);
+        }
+
+        public string PlayerText()
+        {
+            Player p = Player;
+            if (p == null) return "no player";
+            Vector3 pos = p.transform.position;
+            return "position " + F(pos.x) + " " + F(pos.y) + " " + F(pos.z)
+                + "\nhealth " + F(p.GetHealth()) + "/" + F(p.GetMaxHealth()) + " stamina " + F(p.GetStamina()) + "/" + F(p.GetMaxStamina())
+                + " eitr " + F(p.GetEitr()) + "/" + F(p.GetMaxEitr())
+                + "\ngod " + p.InGodMode() + " ghost " + p.InGhostMode() + " fly " + p.IsDebugFlying() + " nocost " + p.NoCostCheat()
+                + "\neffects " + string.Join(", ", p.GetSEMan().GetStatusEffects().Select(e => e.name))
+                + "\nselected piece " + (p.GetSelectedPiece() != null ? p.GetSelectedPiece().name : "none");
+        }
+
+        public string EnvText()
+        {
+            EnvMan env = EnvMan.instance;
+            return "environment " + env.GetCurrentEnvironment().m_name + " forced " + (env.m_debugEnv ?? string.Empty)
+                + "\ntime " + F(env.GetDayFraction()) + " locked " + env.m_debugTimeOfDay
+                + "\nwind " + env.GetWindDir() + " " + F(env.GetWindIntensity());
+        }
+
+        private static string LogText(string arg)
+        {
+            int count = arg.Length > 0 ? int.Parse(arg) : 20;
+            lock (ManualLogSource.Lines)
+            {
+                return string.Join("\n", ManualLogSource.Lines.Skip(Math.Max(0, ManualLogSource.Lines.Count - count)));
+            }
+        }
+    }
+}

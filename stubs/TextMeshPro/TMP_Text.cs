@@ -1,0 +1,102 @@
+// Stand-in of TextMeshPro's text components and font asset: TMP_Text holds its text and styling, TextMeshProUGUI is the UI kind.
+using System;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    [Flags]
+    public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32, Strikethrough = 64 }
+
+    public enum TextAlignmentOptions
+    {
+        TopLeft = 257, Top = 258, TopRight = 260, TopJustified = 264,
+        Left = 513, Center = 514, Right = 516, Justified = 520,
+        BottomLeft = 1025, Bottom = 1026, BottomRight = 1028,
+        BaselineLeft = 2049, Baseline = 2050, BaselineRight = 2052,
+        MidlineLeft = 4097, Midline = 4098, MidlineRight = 4100,
+        CaplineLeft = 8193, Capline = 8194, CaplineRight = 8196,
+    }
+
+    public enum TextOverflowModes { Overflow, Ellipsis, Masking, Truncate, ScrollRect, Page, Linked }
+    public enum TextWrappingModes { NoWrap, Normal, PreserveWhitespace, PreserveWhitespaceNoWrap }
+
+    /// <summary>Font asset (a named ScriptableObject with its material).</summary>
+    public partial class TMP_FontAsset : ScriptableObject
+    {
+        public Material material { get; set; }
+
+        /// <summary>Stand-in only: a font asset with a name (the host makes the game's fonts with it).</summary>
+        public static TMP_FontAsset Create(string name)
+        {
+            TMP_FontAsset f = CreateInstance<TMP_FontAsset>();
+            f.name = name;
+            f.material = new Material(Shader.Find("TextMeshPro/Distance Field")) { name = name + " Material" };
+            return f;
+        }
+    }
+
+    public static partial class TMP_Settings
+    {
+        public static TMP_FontAsset defaultFontAsset { get; set; }
+    }
+
+    /// <summary>Text with style settings; preferred sizes are estimated from the visible characters and the font size.</summary>
+    public partial class TMP_Text : MaskableGraphic
+    {
+        private string _text = "";
+
+        public virtual string text { get { return _text; } set { _text = value ?? ""; } }
+        public void SetText(string value) => text = value;
+        public TMP_FontAsset font { get; set; }
+        public Material fontSharedMaterial { get; set; }
+        public float fontSize { get; set; } = 36f;
+        public float fontSizeMin { get; set; } = 18f;
+        public float fontSizeMax { get; set; } = 72f;
+        public bool enableAutoSizing { get; set; }
+        public FontStyles fontStyle { get; set; }
+        public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
+        public bool richText { get; set; } = true;
+        public bool enableWordWrapping { get; set; } = true;
+        public TextWrappingModes textWrappingMode { get { return enableWordWrapping ? TextWrappingModes.Normal : TextWrappingModes.NoWrap; } set { enableWordWrapping = value != TextWrappingModes.NoWrap; } }
+        public TextOverflowModes overflowMode { get; set; }
+        public Vector4 margin { get; set; }
+        public Color32 outlineColor { get; set; } = new Color32(0, 0, 0, 255);
+        public float outlineWidth { get; set; }
+        public float characterSpacing { get; set; }
+        public float lineSpacing { get; set; }
+        public bool isRightToLeftText { get; set; }
+        public bool autoSizeTextContainer { get; set; }
+        public int maxVisibleCharacters { get; set; } = 99999;
+
+        public float alpha
+        {
+            get { return color.a; }
+            set { Color c = color; c.a = value; color = c; }
+        }
+
+        /// <summary>The text without rich-text tags (what is shown).</summary>
+        public string GetParsedText() => richText ? Regex.Replace(_text, "<[^>]*>", "") : _text;
+
+        public float preferredWidth
+        {
+            get
+            {
+                float w = 0f;
+                foreach (string line in GetParsedText().Split('\n'))
+                {
+                    w = Math.Max(w, line.Length * fontSize * 0.5f);
+                }
+                return w + margin.x + margin.z;
+            }
+        }
+
+        public float preferredHeight => GetParsedText().Split('\n').Length * fontSize * 1.2f + margin.y + margin.w;
+        public Vector2 GetPreferredValues() => new Vector2(preferredWidth, preferredHeight);
+        public void ForceMeshUpdate() { }
+        public void ForceMeshUpdate(bool ignoreActiveState, bool forceTextReparsing = false) { }
+    }
+
+    public partial class TextMeshProUGUI : TMP_Text { }
+}
