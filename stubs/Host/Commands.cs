@@ -10,6 +10,7 @@ using BepInEx.Logging;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
 namespace Host
@@ -48,6 +49,7 @@ namespace Host
                 case "click": return Click(arg);
                 case "hover": return Hover(arg);
                 case "drag": return Drag(arg);
+                case "slide": return Slide(arg);
                 case "type": return Type(arg);
                 case "enter": return Enter();
                 case "cheat": return Console.instance.TryRunCommand(arg) ? "ok" : "unknown cheat";
@@ -55,6 +57,9 @@ namespace Host
                 case "equip": return Equip(arg);
                 case "spawn": return SpawnPrefab(arg);
                 case "move": return MovePlayer(arg);
+                case "hurt": return Hurt(arg);
+                case "effect": return Player.GetSEMan().AddStatusEffect(arg.GetStableHashCode()) != null ? "ok" : "no effect " + arg;
+                case "respawn": if (Player != null) return "the player lives"; SpawnPlayer(); Frames(1); return "ok";
                 case "language": Localization.instance.SetLanguage(arg); return "ok";
                 case "ui": return VisibleUi();
                 case "messages": return string.Join("\n", MessageHud.instance.GetMessages());
@@ -62,6 +67,8 @@ namespace Host
                 case "objects": return ObjectsText(arg);
                 case "player": return PlayerText();
                 case "env": return EnvText();
+                case "skills": return string.Join(" ", Skills.AllSkills().Select(t => t + " " + F(Player.GetSkills().GetSkillLevel(t))));
+                case "map": return "mode " + Minimap.instance.GetMapMode() + " explored " + Minimap.instance.GetExploredCount() + "/" + Minimap.instance.m_textureSize * Minimap.instance.m_textureSize + " pins " + Minimap.instance.m_pins.Count;
                 case "log": return LogText(arg);
                 default: return "unknown command " + command;
             }
@@ -165,6 +172,18 @@ namespace Host
             return "ok";
         }
 
+        /// <summary>"slide SLIDER VALUE": drags a slider (named, or a child of it) to that value, as a player does.</summary>
+        private string Slide(string arg)
+        {
+            int space = arg.LastIndexOf(' ');
+            GameObject target = space < 0 ? null : FindUi(arg.Substring(0, space));
+            Slider slider = target != null ? target.GetComponentInParent<Slider>() : null;
+            if (slider == null) return "no slider " + arg;
+            if (slider.IsInteractable()) slider.value = float.Parse(arg.Substring(space + 1), CultureInfo.InvariantCulture);
+            Frames(1);
+            return "ok";
+        }
+
         /// <summary>"type FIELD text": focuses an input field and types the text into it.</summary>
         private string Type(string arg)
         {
@@ -261,6 +280,16 @@ namespace Host
             return "ok";
         }
 
+        /// <summary>"hurt N": a hit of N damage on the player, as a creature's blow.</summary>
+        private string Hurt(string arg)
+        {
+            var hit = new HitData();
+            hit.m_damage.m_damage = float.Parse(arg, CultureInfo.InvariantCulture);
+            Player.Damage(hit);
+            Frames(1);
+            return Player != null ? "ok" : "the player died";
+        }
+
         private static Vector3 ParseVector(string[] parts, int start)
         {
             return new Vector3(float.Parse(parts[start], CultureInfo.InvariantCulture), float.Parse(parts[start + 1], CultureInfo.InvariantCulture), float.Parse(parts[start + 2], CultureInfo.InvariantCulture));
@@ -274,10 +303,23 @@ namespace Host
             {
                 if (go == null || !go.activeInHierarchy) continue;
                 TMP_Text text = go.GetComponent<TMP_Text>();
-                if (text == null || string.IsNullOrEmpty(text.text) || go.GetComponentInParent<Canvas>() == null) continue;
+                if (text == null || !text.enabled || string.IsNullOrEmpty(text.text) || go.GetComponentInParent<Canvas>() == null || Faded(go.transform)) continue;
                 sb.Append('[').Append(go.name).Append("] ").AppendLine(Tags.Replace(text.text, string.Empty));
             }
             return sb.ToString().TrimEnd();
+        }
+
+        /// <summary>True when a CanvasGroup above the object (up to one that ignores its parents) has alpha 0.</summary>
+        private static bool Faded(Transform t)
+        {
+            for (; t != null; t = t.parent)
+            {
+                CanvasGroup group = t.GetComponent<CanvasGroup>();
+                if (group == null) continue;
+                if (group.alpha <= 0f) return true;
+                if (group.ignoreParentGroups) return false;
+            }
+            return false;
         }
 
         public string InventoryText()

@@ -4,7 +4,8 @@
 // dedicated server on 127.0.0.1:PORT), --connect PORT (a client of the server on 127.0.0.1:PORT),
 // --no-plugin (loads no plug-in), --admin (with --server: every client that connects is admin).
 using System;
-using System.IO;
+using System.Collections.Concurrent;
+using System.Threading;
 
 namespace Host
 {
@@ -27,11 +28,26 @@ namespace Host
             }
             var session = new Session(options);
             session.Start();
-            string line;
-            while ((line = System.Console.ReadLine()) != null)
+            // Frames keep running while no command comes, as the game does (a server answers its
+            // clients between commands).
+            var lines = new BlockingCollection<string>();
+            new Thread(() =>
             {
-                if (line.Trim() == "quit") break;
-                System.Console.WriteLine(session.Run(line));
+                string read;
+                while ((read = System.Console.ReadLine()) != null) lines.Add(read);
+                lines.CompleteAdding();
+            }) { IsBackground = true }.Start();
+            while (!lines.IsCompleted)
+            {
+                if (lines.TryTake(out string line, 16))
+                {
+                    if (line.Trim() == "quit") break;
+                    System.Console.WriteLine(session.Run(line));
+                }
+                else
+                {
+                    session.Frames(1);
+                }
             }
             session.Stop();
             return 0;
