@@ -627,8 +627,12 @@ public partial class Player : Humanoid
     /// <summary>The item, pickable or other object the player aims at.</summary>
     public GameObject FindHoverObject()
     {
-        if (Physics.Raycast(GetEyePoint(), transform.forward, out RaycastHit hit, m_maxInteractDistance, m_interactMask) && hit.collider != null)
+        foreach (RaycastHit hit in Physics.RaycastAll(GetEyePoint(), transform.forward, m_maxInteractDistance, m_interactMask))
         {
+            if (hit.collider == null || hit.collider.transform.IsChildOf(transform))
+            {
+                continue;
+            }
             ItemDrop drop = hit.collider.GetComponentInParent<ItemDrop>();
             if (drop != null) return drop.gameObject;
             Pickable pickable = hit.collider.GetComponentInParent<Pickable>();

@@ -50,6 +50,8 @@ namespace Host
                 case "hover": return Hover(arg);
                 case "drag": return Drag(arg);
                 case "slide": return Slide(arg);
+                case "scroll": return ScrollUi(arg);
+                case "config": return SetConfig(arg);
                 case "type": return Type(arg);
                 case "enter": return Enter();
                 case "cheat": return Console.instance.TryRunCommand(arg) ? "ok" : "unknown cheat";
@@ -57,10 +59,17 @@ namespace Host
                 case "equip": return Equip(arg);
                 case "spawn": return SpawnPrefab(arg);
                 case "move": return MovePlayer(arg);
+                case "ward": return PlaceWard(arg);
+                case "nobuild": SampleWorld.AddNoBuildLocation(ParseVector(arg.Split(' '), 0), 10f); Frames(1); return "ok";
+                case "addon": return LoadAddon(arg);
+                case "reload": return ReloadObjects(arg);
+                case "look": return LookText();
                 case "hurt": return Hurt(arg);
                 case "effect": return Player.GetSEMan().AddStatusEffect(arg.GetStableHashCode()) != null ? "ok" : "no effect " + arg;
                 case "respawn": if (Player != null) return "the player lives"; SpawnPlayer(); Frames(1); return "ok";
                 case "language": Localization.instance.SetLanguage(arg); return "ok";
+                case "admin": return SetAdmin(arg);
+                case "rpc": return SendRpc(arg);
                 case "ui": return VisibleUi();
                 case "messages": return string.Join("\n", MessageHud.instance.GetMessages());
                 case "inventory": return InventoryText();
@@ -184,6 +193,57 @@ namespace Host
             return "ok";
         }
 
+        /// <summary>"admin ID on|off" (server): puts a client id on the admin list or takes it off.</summary>
+        private string SetAdmin(string arg)
+        {
+            string[] parts = arg.Split(' ');
+            Net.SetAdmin(parts[0], parts.Length < 2 || parts[1] != "off");
+            Frames(1);
+            return "ok";
+        }
+
+        /// <summary>"rpc NAME [TEXT]": a routed RPC to everybody, with the text as its one argument.</summary>
+        private string SendRpc(string arg)
+        {
+            int space = arg.IndexOf(' ');
+            if (space < 0) ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, arg);
+            else ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, arg.Substring(0, space), arg.Substring(space + 1));
+            Frames(1);
+            return "ok";
+        }
+
+        /// <summary>"scroll TARGET DELTA": turns the mouse wheel over a UI object (a negative delta scrolls down).</summary>
+        private string ScrollUi(string arg)
+        {
+            int space = arg.LastIndexOf(' ');
+            GameObject target = space < 0 ? null : FindUi(arg.Substring(0, space));
+            if (target == null) return "no UI object " + arg;
+            EventSystem.current.Scroll(target, float.Parse(arg.Substring(space + 1), CultureInfo.InvariantCulture));
+            Frames(1);
+            return "ok";
+        }
+
+        /// <summary>"config SECTION.KEY VALUE": edits that line of the plug-in's config file, then the plug-in reloads it.</summary>
+        private string SetConfig(string arg)
+        {
+            string[] parts = arg.Split(new[] { ' ' }, 2);
+            int dot = parts[0].IndexOf('.');
+            if (parts.Length < 2 || dot < 0 || Plugin == null) return "error: config SECTION.KEY VALUE";
+            string section = "[" + parts[0].Substring(0, dot) + "]", key = parts[0].Substring(dot + 1);
+            string[] lines = File.ReadAllLines(Plugin.Config.ConfigFilePath);
+            bool inSection = false, found = false;
+            for (int i = 0; i < lines.Length; i++)
+            {
+                if (lines[i].StartsWith("[")) inSection = lines[i].Trim() == section;
+                else if (inSection && lines[i].Split('=')[0].Trim() == key) { lines[i] = key + " = " + parts[1].Trim(); found = true; }
+            }
+            if (!found) return "error: no setting " + parts[0];
+            File.WriteAllLines(Plugin.Config.ConfigFilePath, lines);
+            Plugin.Config.Reload();
+            Frames(1);
+            return "ok";
+        }
+
         /// <summary>"type FIELD text": focuses an input field and types the text into it.</summary>
         private string Type(string arg)
         {
@@ -275,9 +335,55 @@ namespace Host
         {
             string[] parts = arg.Split(' ');
             Player.transform.position = ParseVector(parts, 0);
-            if (parts.Length > 3) Player.transform.rotation = Quaternion.Euler(0f, float.Parse(parts[3], CultureInfo.InvariantCulture), 0f);
+            if (parts.Length > 3) Player.transform.rotation = Quaternion.Euler(parts.Length > 4 ? float.Parse(parts[4], CultureInfo.InvariantCulture) : 0f, float.Parse(parts[3], CultureInfo.InvariantCulture), 0f);
             Frames(1);
             return "ok";
+        }
+
+        /// <summary>"ward x y z [other]": an active ward built there by the player, or by another player.</summary>
+        private string PlaceWard(string arg)
+        {
+            string[] parts = arg.Split(' ');
+            SampleWorld.PlaceWard(ParseVector(parts, 0), Player.GetPlayerID() + (parts.Length > 3 && parts[3] == "other" ? 1 : 0));
+            Frames(1);
+            return "ok";
+        }
+
+        /// <summary>"addon groundwork|skipplace": starts a stand-in add-on (stubs/Addons) as BepInEx starts a plug-in.</summary>
+        private string LoadAddon(string name)
+        {
+            GameObject go = new GameObject("Addon_" + name);
+            Object.DontDestroyOnLoad(go);
+            if (name == "groundwork") go.AddComponent<Groundwork.CultivationSystem>();
+            else if (name == "skipplace") go.AddComponent<OtherPlugin.PlacementSkipper>();
+            else { Object.DestroyImmediate(go); return "no add-on " + name; }
+            return "ok";
+        }
+
+        /// <summary>"reload FILTER": unloads the live objects whose name holds the filter and loads them again from their ZDO.</summary>
+        private string ReloadObjects(string filter)
+        {
+            int count = 0;
+            foreach (ZNetView view in Object.FindObjectsOfType<ZNetView>())
+            {
+                if (view.gameObject.activeInHierarchy && view.GetZDO() != null && view.gameObject.name.IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0
+                    && Scene.Reload(view.gameObject) != null) count++;
+            }
+            Frames(1);
+            return "reloaded " + count;
+        }
+
+        /// <summary>The object the player aims at and its hover text.</summary>
+        private string LookText()
+        {
+            GameObject go = Player.FindHoverObject();
+            if (go == null) return "nothing";
+            ItemDrop drop = go.GetComponent<ItemDrop>();
+            Pickable pickable = go.GetComponent<Pickable>();
+            Plant plant = go.GetComponentInParent<Plant>();
+            string hover = drop != null ? drop.GetHoverText() : plant != null ? plant.GetHoverText()
+                : pickable != null ? pickable.GetHoverName() + (pickable.CanBePicked() ? " (ripe)" : " (not ripe)") : string.Empty;
+            return go.name + ": " + Tags.Replace(hover, string.Empty);
         }
 
         /// <summary>"hurt N": a hit of N damage on the player, as a creature's blow.</summary>

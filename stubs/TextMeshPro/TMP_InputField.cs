@@ -39,6 +39,9 @@ namespace TMPro
         public TMP_FontAsset fontAsset { get; set; }
         public bool customCaretColor { get; set; }
         public Color caretColor { get; set; } = Color.white;
+        /// <summary>Focusing the field selects its whole text, so the first typed character replaces it.</summary>
+        public bool onFocusSelectAll { get; set; } = true;
+        private bool _allSelected;
 
         public string text { get { return _text; } set { SetText(value, true); } }
         public void SetTextWithoutNotify(string input) => SetText(input, false);
@@ -59,6 +62,11 @@ namespace TMPro
             if (textComponent != null)
             {
                 textComponent.text = _text;
+            }
+            // The placeholder shows only while the field is empty.
+            if (placeholder != null)
+            {
+                placeholder.enabled = _text.Length == 0;
             }
             if (sendCallback)
             {
@@ -92,6 +100,9 @@ namespace TMPro
             }
             isFocused = true;
             caretPosition = _text.Length;
+            _allSelected = onFocusSelectAll;
+            // The focused field is the event system's selection, so selecting anything else ends the edit.
+            if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject);
             onSelect.Invoke(_text);
         }
 
@@ -125,7 +136,8 @@ namespace TMPro
             {
                 return;
             }
-            StringBuilder sb = new StringBuilder(_text);
+            StringBuilder sb = new StringBuilder(_allSelected && s.Length > 0 ? string.Empty : _text);
+            _allSelected = false;
             foreach (char c in s)
             {
                 if (c == '\b')

@@ -1,0 +1,284 @@
+// Tests of the menu's jobs (issue 3): opening and its refusals, the pages, closing and reopening,
+// the HUD quick bar and the status line, all driven through the host as a player would.
+using System.Linq;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace ValheimCreativeMenu.Tests
+{
+    public class MenuTests
+    {
+        /// <summary>
+        /// A fresh world with the menu's kept state (page, tab, source, search, scroll, selection)
+        /// as a newly started game has it: those statics outlive a session inside one test run.
+        /// </summary>
+        private static TestWorld NewWorld()
+        {
+            var fields = new (string Name, object Value)[]
+            {
+                ("_page", 0), ("_tab", Category.All), ("_source", SourceFilter.All), ("_search", string.Empty),
+                ("_scrollY", 0f), ("_selectedPrefab", null),
+            };
+            foreach (var (name, value) in fields)
+            {
+                FieldInfo field = typeof(CreativeMenuUI).GetField(name, BindingFlags.NonPublic | BindingFlags.Static);
+                field.SetValue(null, field.FieldType.IsEnum ? System.Enum.ToObject(field.FieldType, value) : value);
+            }
+            return new TestWorld();
+        }
+
+        /// <summary>No-cost on, the Creative Hammer crafted and equipped.</summary>
+        private static void TakeHammer(TestWorld world)
+        {
+            world.Run("cheat nocost");
+            world.Run("craft CreativeHammer");
+            Assert.Equal("equipped CreativeHammer", world.Run("equip CreativeHammer"));
+        }
+
+        private static bool Shows(TestWorld world, string objectName) =>
+            world.Run("ui").Split('\n').Any(l => l.StartsWith("[" + objectName + "]"));
+
+        private static Color LabelColor(TestWorld world, string button) =>
+            world.Session.FindUi(button).GetComponentInChildren<TMP_Text>().color;
+
+        [Fact]
+        public void BuildMenuWithTheCreativeHammerOpensTheWindowOverTheInventory()
+        {
+            using TestWorld world = NewWorld();
+            TakeHammer(world);
+            Assert.True(Shows(world, "CreativeHints"));
+            world.Run("button BuildMenu");
+
+            string ui = world.Run("ui");
+            Assert.True(CreativeMenuUI.IsOpen);
+            Assert.True(InventoryGui.IsVisible());
+            Assert.False(Hud.IsPieceSelectionVisible());
+            foreach (string label in new[] { Lang.Get("menu_title"), Lang.Get("top_player"), Lang.Get("top_world"), "X",
+                Lang.Get("tab_favorites"), Lang.Get("tab_recents"), Lang.Get("tab_all"), Lang.Get("tab_weapons"), Lang.Get("tab_armor"),
+                Lang.Get("tab_consumables"), Lang.Get("tab_materials"), Lang.Get("tab_pieces"), Lang.Get("tab_nature"),
+                Lang.Get("tab_creatures"), Lang.Get("tab_bosses"), Lang.Get("tab_dlc"),
+                Lang.Get("source_all"), Lang.Get("source_vanilla"), Lang.Get("source_mods") })
+            {
+                Assert.Contains("] " + label + "\n", ui + "\n");
+            }
+            Assert.Contains("[Placeholder] " + Lang.Get("search_placeholder"), ui);
+            Assert.Contains("[Empty] " + Lang.Get("details_empty"), ui);
+            Assert.Contains("[Credits] " + string.Format(Lang.Get("credits"), "2.0.5"), ui);
+            Assert.Equal(Enumerable.Range(1, 8).Select(i => "[Number] " + i), ui.Split('\n').Where(l => l.StartsWith("[Number]")));
+            int results = int.Parse(ui.Split('\n').Single(l => l.StartsWith("[Counter]")).Split(' ')[1]);
+            Assert.True(results > 20);
+            Transform content = world.Session.FindUi("GridFrame").GetComponent<ScrollRect>().content;
+            Assert.Equal(results, content.GetComponentsInChildren<CreativeCell>().Count(c => c.gameObject.activeSelf));
+            // The inventory behind is hidden, and so is the HUD quick bar.
+            Assert.DoesNotContain("[Title] Inventory", ui);
+            Assert.DoesNotContain("[CreativeHints]", ui);
+            // Placed from the window's top-left, y down: the close button sits 20 from the right, 14 from the top.
+            Vector3[] window = new Vector3[4], close = new Vector3[4];
+            world.Session.FindUi("CreativeMenuWindow").GetComponent<RectTransform>().GetWorldCorners(window);
+            world.Session.FindUi("Close").GetComponent<RectTransform>().GetWorldCorners(close);
+            float scale = (window[2].x - window[0].x) / 1180f;
+            Assert.Equal(window[2].x - 20f * scale, close[2].x, 2);
+            Assert.Equal(window[2].y - 14f * scale, close[2].y, 2);
+            Assert.Equal(36f * scale, close[1].y - close[0].y, 2);
+            // The window wears the inventory's parchment and the grid its slot sprite.
+            Image frame = InventoryGui.instance.m_inventoryRoot.Find("Player").GetComponent<Image>();
+            Assert.Same(frame.sprite, world.Session.FindUi("CreativeMenuWindow").GetComponent<Image>().sprite);
+            Sprite slot = InventoryGui.instance.m_inventoryRoot.Find("Player/slot0").GetComponent<Image>().sprite;
+            Assert.Same(slot, content.GetComponentInChildren<CreativeCell>().GetComponent<Image>().sprite);
+        }
+
+        [Fact]
+        public void BuildMenuIsRefusedWithoutNoCostAndLeftToTheGameWithoutTheCreativeHammer()
+        {
+            using TestWorld world = NewWorld();
+            TakeHammer(world);
+            world.Run("cheat nocost");
+            world.Run("button BuildMenu");
+            Assert.False(CreativeMenuUI.IsOpen);
+            Assert.False(InventoryGui.IsVisible());
+            Assert.Contains("Center: " + Lang.Get("no_access"), world.Run("messages"));
+            Assert.False(Shows(world, "CreativeHints"));
+
+            world.Run("cheat nocost");
+            world.Run("craft Hammer");
+            world.Run("equip Hammer");
+            world.Run("button BuildMenu");
+            Assert.False(CreativeMenuUI.IsOpen);
+            Assert.True(Hud.IsPieceSelectionVisible());
+        }
+
+        [Fact]
+        public void PagesSwitchAndTheCreativePageComesBackWithTabSearchAndScroll()
+        {
+            using TestWorld world = NewWorld();
+            AddItems(world, 70);
+            TakeHammer(world);
+            world.Run("button BuildMenu");
+            world.Run("click TabMaterials");
+            world.Run("type Search Extra");
+            world.Run("scroll GridFrame -150");
+            ScrollRect grid = world.Session.FindUi("GridFrame").GetComponent<ScrollRect>();
+            float scroll = grid.content.anchoredPosition.y;
+            Assert.True(scroll > 0f);
+
+            world.Run("click PagePlayer");
+            Assert.True(Shows(world, "GodTitle"));
+            Assert.False(Shows(world, "Counter"));
+            Assert.Equal(UiKit.Gold, LabelColor(world, "PagePlayer"));
+            world.Run("click PageWorld");
+            Assert.True(Shows(world, "TimeLockedTitle"));
+            Assert.False(Shows(world, "GodTitle"));
+
+            world.Run("click PageCreative");
+            string ui = world.Run("ui");
+            Assert.Contains("[Text] Extra", ui);
+            Assert.Contains("[Counter] 70 " + Lang.Get("results"), ui);
+            Assert.DoesNotContain("[TimeLockedTitle]", ui);
+            Assert.Equal(UiKit.Gold, LabelColor(world, "TabMaterials"));
+            Assert.Equal(UiKit.TextColor, LabelColor(world, "PageWorld"));
+            Assert.Equal(scroll, grid.content.anchoredPosition.y);
+            world.Run("click Close");
+            world.Run("button BuildMenu");
+            Assert.Equal(scroll, grid.content.anchoredPosition.y);
+        }
+
+        [Fact]
+        public void TheCloseButtonEscapeInTheSearchAndTheInventoryClosingCloseAndReopeningKeepsTheState()
+        {
+            using TestWorld world = NewWorld();
+            TakeHammer(world);
+            world.Run("button BuildMenu");
+            world.Run("click TabMaterials");
+            world.Run("type Search o");
+
+            world.Run("click Close");
+            Assert.False(CreativeMenuUI.IsOpen);
+            Assert.False(InventoryGui.IsVisible());
+            Assert.True(Shows(world, "CreativeHints"));
+
+            // Reopened, the search field has the focus again: Escape there closes everything.
+            world.Run("button BuildMenu");
+            Assert.True(CreativeMenuUI.IsTyping);
+            Assert.Contains("[Text] o", world.Run("ui"));
+            world.Run("key Escape");
+            Assert.False(CreativeMenuUI.IsOpen);
+            Assert.False(InventoryGui.IsVisible());
+
+            // Focus on a page tab: the Inventory key closes the inventory, and the menu with it.
+            world.Run("button BuildMenu");
+            world.Run("click PagePlayer");
+            world.Run("button Inventory");
+            Assert.False(CreativeMenuUI.IsOpen);
+            Assert.False(InventoryGui.IsVisible());
+
+            world.Run("button BuildMenu");
+            Assert.True(Shows(world, "GodTitle"));
+            world.Run("click PageCreative");
+            Assert.Contains("[Text] o", world.Run("ui"));
+            Assert.Equal(UiKit.Gold, LabelColor(world, "TabMaterials"));
+        }
+
+        [Fact]
+        public void TheQuickBarShowsWithTheHammerOnlyWhileTheMenuIsClosed()
+        {
+            using TestWorld world = NewWorld();
+            world.Run("cheat nocost");
+            world.Run("craft CreativeHammer");
+            Assert.False(Shows(world, "CreativeHints"));
+            world.Run("equip CreativeHammer");
+            string ui = world.Run("ui");
+            Assert.Contains("[CreativeHints] [" + Localization.instance.GetBoundKeyString("BuildMenu", true) + "] " + Lang.Get("hint_menu"), ui);
+            Assert.Contains("[1-8] " + Lang.Get("hint_hotbar"), ui);
+            GameObject bar = world.Session.FindUi("CreativeHotbarHud");
+            Assert.Equal(8, bar.transform.childCount);
+            Assert.Same(InventoryGui.instance.m_inventoryRoot.Find("Player/slot0").GetComponent<Image>().sprite,
+                bar.transform.GetChild(0).GetComponent<Image>().sprite);
+
+            world.Run("button BuildMenu");
+            Assert.False(bar.activeInHierarchy);
+            world.Run("click Close");
+            Assert.True(bar.activeInHierarchy);
+            world.Run("equip CreativeHammer");
+            Assert.False(bar.activeInHierarchy);
+            Assert.False(Shows(world, "CreativeHints"));
+        }
+
+        [Fact]
+        public void TheStatusLineListsTheTogglesUnderTheMinimapAndGoesWithShowStatusOff()
+        {
+            using TestWorld world = NewWorld();
+            Assert.False(Shows(world, "CreativeStatus"));
+            TakeHammer(world);
+            string off = Lang.Get("switch_off");
+            string[] lines = { "god", "ghost", "fly", "map_teleport", "free_camera" };
+            Assert.Contains("[CreativeStatus] " + string.Join("\n", lines.Select(k => string.Format(Lang.Get("status_line"), Lang.Get(k), off))), world.Run("ui"));
+            TMP_Text status = world.Session.FindUi("CreativeStatus").GetComponent<TMP_Text>();
+            Assert.Equal("TitleFont", status.font.name);
+            Vector3[] map = new Vector3[4];
+            Minimap.instance.m_smallRoot.GetComponent<RectTransform>().GetWorldCorners(map);
+            Assert.True(status.rectTransform.position.y < map[0].y);
+            Assert.Equal((map[0].x + map[3].x) / 2f, status.rectTransform.position.x, 2);
+
+            world.Run("button BuildMenu");
+            world.Run("click PagePlayer");
+            world.Run("click GodSwitch");
+            world.Run("click Close");
+            Assert.Contains(string.Format(Lang.Get("status_line"), Lang.Get("god"), Lang.Get("switch_on")) + "\n"
+                + string.Format(Lang.Get("status_line"), Lang.Get("ghost"), off), world.Run("ui"));
+
+            world.Run("config UI.ShowStatus false");
+            Assert.False(Shows(world, "CreativeStatus"));
+            world.Run("config UI.ShowStatus true");
+            Assert.True(Shows(world, "CreativeStatus"));
+        }
+
+        [Fact]
+        public void TheHammerIconIsATintedCopyThatLeavesTheGameIconAlone()
+        {
+            using TestWorld world = NewWorld();
+            Sprite source = world.Session.ObjectDB.GetItemPrefab("Hammer").GetComponent<ItemDrop>().m_itemData.m_shared.m_icons[0];
+            Color before = Centre(source);
+            Sprite tinted = world.Session.ObjectDB.GetItemPrefab("CreativeHammer").GetComponent<ItemDrop>().m_itemData.m_shared.m_icons[0];
+            Assert.NotSame(source.texture, tinted.texture);
+            Assert.Equal(before, Centre(source));
+            Assert.Equal(source.rect.size, tinted.rect.size);
+            // The hammer's tint (0.55, 0.85, 1.6) by 0.8: red and green go down, blue up, alpha stays.
+            Color after = Centre(tinted);
+            Assert.Equal(Mathf.Lerp(before.r, before.r * 0.55f, 0.8f), after.r, 3);
+            Assert.Equal(Mathf.Lerp(before.g, before.g * 0.85f, 0.8f), after.g, 3);
+            Assert.Equal(Mathf.Clamp01(Mathf.Lerp(before.b, before.b * 1.6f, 0.8f)), after.b, 3);
+            Assert.Equal(before.a, after.a, 3);
+        }
+
+        /// <summary>The pixel at the centre of a sprite, read back through a render texture as the textures can't be read.</summary>
+        private static Color Centre(Sprite sprite)
+        {
+            Rect rect = sprite.textureRect;
+            Texture2D texture = sprite.texture;
+            RenderTexture target = RenderTexture.GetTemporary(texture.width, texture.height, 0);
+            Graphics.Blit(texture, target);
+            RenderTexture previous = RenderTexture.active;
+            RenderTexture.active = target;
+            var copy = new Texture2D(texture.width, texture.height, TextureFormat.RGBA32, false);
+            copy.ReadPixels(new Rect(0f, 0f, texture.width, texture.height), 0, 0);
+            RenderTexture.active = previous;
+            RenderTexture.ReleaseTemporary(target);
+            return copy.GetPixel((int)rect.center.x, (int)rect.center.y);
+        }
+
+        /// <summary>Adds that many items to ObjectDB, copies of Wood named Extra00..., before the catalog is read.</summary>
+        private static void AddItems(TestWorld world, int count)
+        {
+            GameObject wood = world.Session.ObjectDB.GetItemPrefab("Wood");
+            for (int i = 0; i < count; i++)
+            {
+                GameObject copy = Object.Instantiate(wood, wood.transform.parent);
+                copy.name = "Extra" + i.ToString("00");
+                world.Session.ObjectDB.m_items.Add(copy);
+            }
+        }
+    }
+}
