@@ -117,11 +117,11 @@ namespace ValheimCreativeMenu.Tests
         public void MaterialWorldPlantIsPlacedRipe()
         {
             using var world = new TestWorld();
-            Arm(world, "Wood", "TabMaterials");
+            Arm(world, "Stone", "TabMaterials");
             world.Run("button Attack");
 
             Pickable plant = Object.FindObjectsOfType<Pickable>().Single(p => p.GetComponent<ZNetView>().GetZDO() != null);
-            Assert.Equal("Wood", plant.m_itemPrefab.name);
+            Assert.Equal("Stone", plant.m_itemPrefab.name);
             Assert.True(plant.CanBePicked());
         }
 

@@ -1,5 +1,6 @@
 // Tests of the menu's jobs (issue 3): opening and its refusals, the pages, closing and reopening,
 // the HUD quick bar and the status line, all driven through the host as a player would.
+using System;
 using System.Linq;
 using System.Reflection;
 using TMPro;
@@ -9,13 +10,17 @@ using Xunit;
 
 namespace ValheimCreativeMenu.Tests
 {
-    public class MenuTests
+    public class MenuTests : IDisposable
     {
         /// <summary>
-        /// A fresh world with the menu's kept state (page, tab, source, search, scroll, selection)
-        /// as a newly started game has it: those statics outlive a session inside one test run.
+        /// Each test starts, and leaves, the menu's kept state (page, tab, source, search, scroll,
+        /// selection) as a newly started game has it: those statics outlive a session inside one test run.
         /// </summary>
-        private static TestWorld NewWorld()
+        public MenuTests() => ResetMenuState();
+
+        public void Dispose() => ResetMenuState();
+
+        private static void ResetMenuState()
         {
             var fields = new (string Name, object Value)[]
             {
@@ -25,10 +30,11 @@ namespace ValheimCreativeMenu.Tests
             foreach (var (name, value) in fields)
             {
                 FieldInfo field = typeof(CreativeMenuUI).GetField(name, BindingFlags.NonPublic | BindingFlags.Static);
-                field.SetValue(null, field.FieldType.IsEnum ? System.Enum.ToObject(field.FieldType, value) : value);
+                field.SetValue(null, field.FieldType.IsEnum ? Enum.ToObject(field.FieldType, value) : value);
             }
-            return new TestWorld();
         }
+
+        private static TestWorld NewWorld() => new TestWorld();
 
         /// <summary>No-cost on, the Creative Hammer crafted and equipped.</summary>
         private static void TakeHammer(TestWorld world)
@@ -275,7 +281,7 @@ namespace ValheimCreativeMenu.Tests
             GameObject wood = world.Session.ObjectDB.GetItemPrefab("Wood");
             for (int i = 0; i < count; i++)
             {
-                GameObject copy = Object.Instantiate(wood, wood.transform.parent);
+                GameObject copy = UnityEngine.Object.Instantiate(wood, wood.transform.parent);
                 copy.name = "Extra" + i.ToString("00");
                 world.Session.ObjectDB.m_items.Add(copy);
             }

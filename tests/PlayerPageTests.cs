@@ -15,16 +15,8 @@ namespace ValheimCreativeMenu.Tests
             {
                 world.Run(command);
             }
-            // Engine.Reset sets the clock back to 0 for each new world, while the plug-in's static
-            // timers keep the previous world's times; a player's clock never goes back.
-            foreach (var timer in new[] { typeof(PlayerCheats).GetField("_nextEffectCheck", Flags), typeof(PlayerPage).GetField("_nextTick", Flags) })
-            {
-                timer.SetValue(null, 0f);
-            }
             return world;
         }
-
-        private const System.Reflection.BindingFlags Flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
 
         private static string Status(string key, bool on)
         {
@@ -116,7 +108,7 @@ namespace ValheimCreativeMenu.Tests
             world.Run("frame 30");
             Assert.Equal(900f, player.GetSEMan().GetStatusEffect("Rested".GetStableHashCode()).m_ttl);
             Assert.Contains(string.Format(Lang.Get("rested_state_left"), "15:00"), world.Run("ui"));
-            world.Run("wait 0.6");
+            world.Run("wait 1");
             Assert.Contains(string.Format(Lang.Get("rested_state_left"), "14:59"), world.Run("ui"));
 
             world.Run("click " + Lang.Get("rested_infinite"));

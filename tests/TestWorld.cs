@@ -2,6 +2,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using BepInEx.Logging;
 using Host;
 using Xunit;
@@ -22,8 +23,31 @@ namespace ValheimCreativeMenu.Tests
             options ??= new SessionOptions();
             options.Folder ??= Folder;
             lock (ManualLogSource.Lines) _logStart = ManualLogSource.Lines.Count;
+            FreshStart();
             Session = new Session(options);
             Session.Start();
+        }
+
+        /// <summary>
+        /// The plug-in's statics outlive a session inside one test run, as they never do in the game:
+        /// the menu's kept state (page, tab, source, search, scroll, selection and options) and the
+        /// loaded user data start as in a newly started game (the user data reloads on first use).
+        /// </summary>
+        private static void FreshStart()
+        {
+            const BindingFlags statics = BindingFlags.NonPublic | BindingFlags.Static;
+            var fields = new (string Name, object Value)[]
+            {
+                ("_page", 0), ("_tab", Category.All), ("_source", SourceFilter.All), ("_search", string.Empty), ("_scrollY", 0f),
+                ("_selectedPrefab", null), ("_quantity", 1), ("_useMax", false), ("_quality", 1), ("_variant", 0), ("_level", 1), ("_tamed", false),
+            };
+            foreach (var (name, value) in fields)
+            {
+                FieldInfo field = typeof(CreativeMenuUI).GetField(name, statics);
+                field.SetValue(null, field.FieldType.IsEnum ? Enum.ToObject(field.FieldType, value) : value);
+            }
+            typeof(UserData).GetField("_hotbar", statics).SetValue(null, null);
+            typeof(UserData).GetField("_saved", statics).SetValue(null, typeof(UserData).GetField("_version", statics).GetValue(null));
         }
 
         /// <summary>Runs a command and fails the test when the host did not understand it.</summary>

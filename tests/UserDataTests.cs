@@ -11,33 +11,11 @@ using Xunit;
 
 namespace ValheimCreativeMenu.Tests
 {
-    public class UserDataTests : IDisposable
+    public class UserDataTests
     {
         private const BindingFlags Statics = BindingFlags.NonPublic | BindingFlags.Static;
 
-        /// <summary>After each test the user data is left unloaded, so later tests read their own folder's file.</summary>
-        public void Dispose() => ReloadUserData();
-
-        /// <summary>
-        /// A fresh world whose user data and menu state start as in a newly started game: both are
-        /// statics that outlive a session inside one test run. The user data reloads on first use.
-        /// </summary>
-        private static TestWorld NewWorld()
-        {
-            var menu = new (string Name, object Value)[]
-            {
-                ("_page", 0), ("_tab", Category.All), ("_source", SourceFilter.All), ("_search", string.Empty),
-                ("_scrollY", 0f), ("_selectedPrefab", null),
-            };
-            foreach (var (name, value) in menu)
-            {
-                FieldInfo field = typeof(CreativeMenuUI).GetField(name, Statics);
-                field.SetValue(null, field.FieldType.IsEnum ? Enum.ToObject(field.FieldType, value) : value);
-            }
-            var world = new TestWorld();
-            ReloadUserData();
-            return world;
-        }
+        private static TestWorld NewWorld() => new TestWorld();
 
         /// <summary>Drops the loaded user data, as a new process has none, so the next use reads the file.</summary>
         private static void ReloadUserData()
@@ -109,13 +87,13 @@ namespace ValheimCreativeMenu.Tests
                 world.Run("click Cell double");
                 if (tab == "Building") world.Run("button Attack");
             }
-            Assert.Contains("RawMeat", world.Run("inventory"));
+            Assert.Contains("CarrotSeeds", world.Run("inventory"));
             Assert.Contains("Boar", world.Run("objects Boar"));
             Assert.Contains("guard_stone", world.Run("objects guard_stone"));
 
             world.Run("button BuildMenu");
             world.Run("click Recent");
-            Assert.Equal(new[] { "RawMeat", "guard_stone", "Boar" }, Shown());
+            Assert.Equal(new[] { "CarrotSeeds", "guard_stone", "Boar" }, Shown());
         }
 
         [Fact]
@@ -163,7 +141,7 @@ namespace ValheimCreativeMenu.Tests
 
             world.Run("key Alpha2");
             Player player = world.Session.Player;
-            Assert.Equal("CreativeMenu_RawMeat", player.GetSelectedPiece().name);
+            Assert.Equal("CreativeMenu_CarrotSeeds", player.GetSelectedPiece().name);
             Assert.NotNull(player.GetPlacementGhost());
             Assert.True(HudSlot(2).Find("Outline").gameObject.activeSelf);
             Assert.False(HudSlot(1).Find("Outline").gameObject.activeSelf);
@@ -179,12 +157,12 @@ namespace ValheimCreativeMenu.Tests
             string folder = Path.Combine(Path.GetTempPath(), "vcm-tests", Guid.NewGuid().ToString("N"));
             string first = RunHost(folder, "cheat nocost", "craft CreativeHammer", "equip CreativeHammer", "button BuildMenu",
                 "click Building", "click Cell middle", "click Materials", "hover Cell", "key Alpha4", "messages",
-                "click Creatures", "click Cell double", "quit");
+                "click Creatures", "click Cell double");
             Assert.Contains("assigned to slot 4", first);
 
             string second = RunHost(folder, "cheat nocost", "craft CreativeHammer", "equip CreativeHammer", "button BuildMenu",
-                "click Favorites", "hover Cell", "ui", "click Recent", "hover Cell", "ui", "key Escape", "key Alpha4", "player", "quit");
-            Assert.Contains("selected piece CreativeMenu_RawMeat", second);
+                "click Favorites", "hover Cell", "ui", "click Recent", "hover Cell", "ui", "key Escape", "key Alpha4", "player");
+            Assert.Contains("selected piece CreativeMenu_CarrotSeeds", second);
             string[] footers = second.Split('\n').Where(l => l.StartsWith("[Footer]")).ToArray();
             Assert.Equal(2, footers.Length);
             Assert.Contains("guard_stone", footers[0]);
@@ -192,25 +170,11 @@ namespace ValheimCreativeMenu.Tests
             Assert.Contains("Boar", footers[1]);
         }
 
-        /// <summary>Starts the host program as its own process on the folder, feeds it commands, returns its output.</summary>
+        /// <summary>Starts the host program as its own process on the folder, feeds it commands, then quits it.</summary>
         private static string RunHost(string folder, params string[] commands)
         {
-            var start = new ProcessStartInfo("dotnet")
-            {
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                UseShellExecute = false,
-            };
-            start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
-            start.ArgumentList.Add("--dir");
-            start.ArgumentList.Add(folder);
-            using Process host = Process.Start(start);
-            foreach (string command in commands) host.StandardInput.WriteLine(command);
-            host.StandardInput.Close();
-            string output = host.StandardOutput.ReadToEnd();
-            Assert.True(host.WaitForExit(60000));
-            Assert.Equal(0, host.ExitCode);
-            return output;
+            using var host = new HostProcess(string.Empty, null, folder);
+            return host.Run(string.Join("\n", commands));
         }
 
         [Fact]

@@ -144,66 +144,24 @@ namespace ValheimCreativeMenu.Tests
         [InlineData(true)]
         public void ServerRefusesAClientWhoIsNotAdminAndServesAnAdmin(bool admin)
         {
-            int port = FreePort();
-            using Process server = StartServer(port, admin);
-            try
-            {
-                using var world = OpenWorldPage(new SessionOptions { ConnectPort = port });
-                string ui = world.Run("ui");
-                CanvasGroup controls = world.Session.FindUi("WorldControls").GetComponent<CanvasGroup>();
-                Assert.Contains("[AdminNote] " + Lang.Get(admin ? "world_admin_note" : "world_not_admin"), ui);
-                Assert.Equal(admin, controls.interactable);
-                Assert.Equal(admin ? 1f : 0.4f, controls.alpha);
+            int port = HostProcess.FreePort();
+            using var server = new HostProcess("--server " + port + (admin ? " --admin" : string.Empty), null);
+            using var world = OpenWorldPage(new SessionOptions { ConnectPort = port });
+            string ui = world.Run("ui");
+            CanvasGroup controls = world.Session.FindUi("WorldControls").GetComponent<CanvasGroup>();
+            Assert.Contains("[AdminNote] " + Lang.Get(admin ? "world_admin_note" : "world_not_admin"), ui);
+            Assert.Equal(admin, controls.interactable);
+            Assert.Equal(admin ? 1f : 0.4f, controls.alpha);
 
-                // The faded card can't send; a request made anyway is refused by the server.
-                WorldActions.Request(WorldActions.BossOn, 30f, "defeated_bonemass");
-                for (int i = 0; i < 300 && world.Run("messages").Length == 0 && !ZoneSystem.instance.GetGlobalKey("defeated_bonemass"); i++)
-                {
-                    world.Run("wait 0.05");
-                }
-                world.Run("wait 0.2");
-                Assert.Equal(admin, ZoneSystem.instance.GetGlobalKey("defeated_bonemass"));
-                Assert.Equal(!admin, world.Run("messages").Contains(Lang.Get("world_not_admin")));
-            }
-            finally
+            // The faded card can't send; a request made anyway is refused by the server.
+            WorldActions.Request(WorldActions.BossOn, 30f, "defeated_bonemass");
+            for (int i = 0; i < 300 && world.Run("messages").Length == 0 && !ZoneSystem.instance.GetGlobalKey("defeated_bonemass"); i++)
             {
-                server.StandardInput.WriteLine("quit");
-                if (!server.WaitForExit(10000)) server.Kill();
+                world.Run("wait 0.05");
             }
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        /// <summary>Starts the host as a dedicated server in its own process and waits until it answers.</summary>
-        private static Process StartServer(int port, bool admin)
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "vcm-tests", Guid.NewGuid().ToString("N"));
-            var info = new ProcessStartInfo("dotnet")
-            {
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                UseShellExecute = false,
-            };
-            foreach (string arg in new[] { typeof(Session).Assembly.Location, "--dir", folder, "--server", port.ToString() })
-            {
-                info.ArgumentList.Add(arg);
-            }
-            if (admin) info.ArgumentList.Add("--admin");
-            Process server = Process.Start(info);
-            server.StandardInput.WriteLine("frame");
-            string line;
-            while ((line = server.StandardOutput.ReadLine()) != null && line != "ok")
-            {
-            }
-            Assert.Equal("ok", line);
-            return server;
+            world.Run("wait 0.2");
+            Assert.Equal(admin, ZoneSystem.instance.GetGlobalKey("defeated_bonemass"));
+            Assert.Equal(!admin, world.Run("messages").Contains(Lang.Get("world_not_admin")));
         }
     }
 }

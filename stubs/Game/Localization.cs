@@ -2,7 +2,7 @@
 using System.Collections.Generic;
 using System.Text;
 
-/// <summary>Translates "$token" words from a table; an unknown token shows as its name without '$'.</summary>
+/// <summary>Translates "$token" words from a table; an unknown token shows as "[token]".</summary>
 public partial class Localization
 {
     private static Localization s_instance;
@@ -43,7 +43,7 @@ public partial class Localization
                 continue;
             }
             string token = text.Substring(i + 1, end - i - 1);
-            sb.Append(m_words.TryGetValue(token, out string word) ? word : token);
+            sb.Append(m_words.TryGetValue(token, out string word) ? word : "[" + token + "]");
             i = end;
         }
         return sb.ToString();

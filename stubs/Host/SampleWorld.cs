@@ -122,6 +122,8 @@ namespace Host
             plant.m_grownPrefabs = new[] { carrotPlant };
             plant.m_biome = Heightmap.Biome.Meadows | Heightmap.Biome.Plains;
             BuildPickable("Pickable_RaspberryBush", raspberry, 3, 5f);
+            // A material's world plant: the stone lying on the ground gives Stone.
+            BuildPickable("Pickable_Stone", stone, 1, 5f);
 
             // Creatures, their ragdolls and the boss
             Creature("Boar", "$enemy_boar", 10f, true, BuildRagdoll("boar_ragdoll"), Drop(trophyBoar, 0.5f), Drop(rawMeat, 1f));
@@ -129,6 +131,7 @@ namespace Host
             GameObject bonemass = Creature("Bonemass", "$enemy_bonemass", 5000f, false, BuildRagdoll("bonemass_ragdoll"), Drop(trophyBonemass, 1f));
             Character boss = bonemass.GetComponent<Character>();
             boss.m_boss = true;
+            bonemass.GetComponentInChildren<LevelEffects>(true).m_levelSetups.Clear(); // as the game's bosses: no level setups
             boss.m_defeatSetGlobalKey = "defeated_bonemass";
 
             // The player
@@ -248,6 +251,15 @@ namespace Host
             return model;
         }
 
+        /// <summary>A creature's body material: the game's creature shader has hue, saturation and value shifts (0 by default).</summary>
+        private static void CreatureShader(GameObject model)
+        {
+            Material material = model.GetComponent<MeshRenderer>().sharedMaterial;
+            material.SetFloat("_Hue", 0f);
+            material.SetFloat("_Saturation", 0f);
+            material.SetFloat("_Value", 0f);
+        }
+
         /// <summary>A blank 4x4 icon.</summary>
         private static Sprite Icon(string name)
         {
@@ -364,7 +376,7 @@ namespace Host
         private static GameObject BuildRagdoll(string name)
         {
             GameObject go = Prefab(name, "character");
-            Model(go, "body", new Vector3(1f, 0.8f, 1f), name);
+            CreatureShader(Model(go, "body", new Vector3(1f, 0.8f, 1f), name));
             go.AddComponent<Ragdoll>();
             return go;
         }
@@ -389,6 +401,7 @@ namespace Host
             visual.transform.SetParent(go.transform, false);
             visual.layer = go.layer;
             GameObject body = Model(visual, "body", new Vector3(1f, 1f, 1.4f), name.ToLowerInvariant() + "_mat");
+            CreatureShader(body);
             GameObject star1 = Model(visual, "level_2_part", new Vector3(0.2f, 0.2f, 0.2f), "fur");
             GameObject star2 = Model(visual, "level_3_part", new Vector3(0.3f, 0.3f, 0.3f), "fur");
             star1.SetActive(false);

@@ -1,5 +1,5 @@
-// Stand-in of the game's host program: one game session. Start builds the sample world and GUI,
-// loads the plug-in the way BepInEx does and starts the world; Run carries out one command of a
+// Stand-in of the game's host program: one game session. Start builds the sample world, loads the
+// plug-in the way BepInEx does, then builds the GUI and starts the world; Run carries out one command of a
 // player (input) or reads what the player sees; Stop ends the game as it does (quit, destroy).
 using System;
 using System.Collections.Generic;
@@ -54,7 +54,6 @@ namespace Host
             }
             Engine.Reset();
             List<GameObject> prefabs = SampleWorld.BuildPrefabs();
-            SampleGui.Build();
 
             if (_options.LoadPlugin)
             {
@@ -62,6 +61,8 @@ namespace Host
                 Object.DontDestroyOnLoad(manager);
                 Plugin = manager.AddComponent<CreativeMenuPlugin>();
             }
+            // The game's GUI wakes once the plug-ins are loaded, as it does when a world loads.
+            SampleGui.Build();
 
             // The world's managers wake in the game's order once their data is set.
             _main = new GameObject("_GameMain");

@@ -115,7 +115,10 @@ namespace UnityEngine
             DestroyAll();
         }
 
-        /// <summary>Destroys everything without quitting and resets Time, Input, Screen and Random.</summary>
+        /// <summary>
+        /// Destroys everything without quitting and resets Input, Screen and Random; the clock goes on
+        /// (it never goes back in a running process).
+        /// </summary>
         public static void Reset()
         {
             DestroyAll();
@@ -474,9 +477,8 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            time = deltaTime = unscaledTime = unscaledDeltaTime = 0f;
+            deltaTime = unscaledDeltaTime = 0f;
             timeScale = 1f;
-            frameCount = 0;
         }
     }
 
