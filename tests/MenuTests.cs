@@ -1,8 +1,6 @@
 // Tests of the menu's jobs (issue 3): opening and its refusals, the pages, closing and reopening,
 // the HUD quick bar and the status line, all driven through the host as a player would.
-using System;
 using System.Linq;
-using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -10,32 +8,8 @@ using Xunit;
 
 namespace ValheimCreativeMenu.Tests
 {
-    public class MenuTests : IDisposable
+    public class MenuTests
     {
-        /// <summary>
-        /// Each test starts, and leaves, the menu's kept state (page, tab, source, search, scroll,
-        /// selection) as a newly started game has it: those statics outlive a session inside one test run.
-        /// </summary>
-        public MenuTests() => ResetMenuState();
-
-        public void Dispose() => ResetMenuState();
-
-        private static void ResetMenuState()
-        {
-            var fields = new (string Name, object Value)[]
-            {
-                ("_page", 0), ("_tab", Category.All), ("_source", SourceFilter.All), ("_search", string.Empty),
-                ("_scrollY", 0f), ("_selectedPrefab", null),
-            };
-            foreach (var (name, value) in fields)
-            {
-                FieldInfo field = typeof(CreativeMenuUI).GetField(name, BindingFlags.NonPublic | BindingFlags.Static);
-                field.SetValue(null, field.FieldType.IsEnum ? Enum.ToObject(field.FieldType, value) : value);
-            }
-        }
-
-        private static TestWorld NewWorld() => new TestWorld();
-
         /// <summary>No-cost on, the Creative Hammer crafted and equipped.</summary>
         private static void TakeHammer(TestWorld world)
         {
@@ -53,7 +27,7 @@ namespace ValheimCreativeMenu.Tests
         [Fact]
         public void BuildMenuWithTheCreativeHammerOpensTheWindowOverTheInventory()
         {
-            using TestWorld world = NewWorld();
+            using TestWorld world = new TestWorld();
             TakeHammer(world);
             Assert.True(Shows(world, "CreativeHints"));
             world.Run("button BuildMenu");
@@ -99,7 +73,7 @@ namespace ValheimCreativeMenu.Tests
         [Fact]
         public void BuildMenuIsRefusedWithoutNoCostAndLeftToTheGameWithoutTheCreativeHammer()
         {
-            using TestWorld world = NewWorld();
+            using TestWorld world = new TestWorld();
             TakeHammer(world);
             world.Run("cheat nocost");
             world.Run("button BuildMenu");
@@ -119,7 +93,7 @@ namespace ValheimCreativeMenu.Tests
         [Fact]
         public void PagesSwitchAndTheCreativePageComesBackWithTabSearchAndScroll()
         {
-            using TestWorld world = NewWorld();
+            using TestWorld world = new TestWorld();
             AddItems(world, 70);
             TakeHammer(world);
             world.Run("button BuildMenu");
@@ -154,7 +128,7 @@ namespace ValheimCreativeMenu.Tests
         [Fact]
         public void TheCloseButtonEscapeInTheSearchAndTheInventoryClosingCloseAndReopeningKeepsTheState()
         {
-            using TestWorld world = NewWorld();
+            using TestWorld world = new TestWorld();
             TakeHammer(world);
             world.Run("button BuildMenu");
             world.Run("click TabMaterials");
@@ -190,7 +164,7 @@ namespace ValheimCreativeMenu.Tests
         [Fact]
         public void TheQuickBarShowsWithTheHammerOnlyWhileTheMenuIsClosed()
         {
-            using TestWorld world = NewWorld();
+            using TestWorld world = new TestWorld();
             world.Run("cheat nocost");
             world.Run("craft CreativeHammer");
             Assert.False(Shows(world, "CreativeHints"));
@@ -215,7 +189,7 @@ namespace ValheimCreativeMenu.Tests
         [Fact]
         public void TheStatusLineListsTheTogglesUnderTheMinimapAndGoesWithShowStatusOff()
         {
-            using TestWorld world = NewWorld();
+            using TestWorld world = new TestWorld();
             Assert.False(Shows(world, "CreativeStatus"));
             TakeHammer(world);
             string off = Lang.Get("switch_off");
@@ -244,7 +218,7 @@ namespace ValheimCreativeMenu.Tests
         [Fact]
         public void TheHammerIconIsATintedCopyThatLeavesTheGameIconAlone()
         {
-            using TestWorld world = NewWorld();
+            using TestWorld world = new TestWorld();
             Sprite source = world.Session.ObjectDB.GetItemPrefab("Hammer").GetComponent<ItemDrop>().m_itemData.m_shared.m_icons[0];
             Color before = Centre(source);
             Sprite tinted = world.Session.ObjectDB.GetItemPrefab("CreativeHammer").GetComponent<ItemDrop>().m_itemData.m_shared.m_icons[0];
