@@ -233,8 +233,6 @@ namespace ValheimCreativeMenu
             // under the container.
             GameObject prefab = UnityEngine.Object.Instantiate(hammer, _container.transform, false);
             prefab.name = PrefabName;
-            // A new clone carries no effects yet, so AddEffects may copy them onto it.
-            _effectsAdded = false;
 
             ItemDrop item = prefab.GetComponent<ItemDrop>();
             ItemDrop.ItemData.SharedData shared = item.m_itemData.m_shared;

@@ -30,8 +30,9 @@ namespace ValheimCreativeMenu.Tests
 
         /// <summary>
         /// The plug-in's statics outlive a session inside one test run, as they never do in the game:
-        /// the menu's kept state (page, tab, source, search, scroll, selection and options) and the
-        /// loaded user data start as in a newly started game (the user data reloads on first use).
+        /// the menu's kept state (page, tab, source, search, scroll, selection and options), the
+        /// loaded user data and the hammer's effects start as in a newly started game (the user data
+        /// reloads on first use).
         /// </summary>
         private static void FreshStart()
         {
@@ -47,6 +48,8 @@ namespace ValheimCreativeMenu.Tests
                 field.SetValue(null, field.FieldType.IsEnum ? Enum.ToObject(field.FieldType, value) : value);
             }
             typeof(UserData).GetField("_hotbar", statics).SetValue(null, null);
+            // The Creative Hammer's clone is kept for the whole game; a new world here builds a new one.
+            typeof(CreativeHammer).GetField("_effectsAdded", statics).SetValue(null, false);
             typeof(UserData).GetField("_saved", statics).SetValue(null, typeof(UserData).GetField("_version", statics).GetValue(null));
         }
 
