@@ -104,6 +104,19 @@ namespace ValheimCreativeMenu.Tests
         }
 
         [Fact]
+        public void DecorParticlesAreHiddenUnlessTheSettingIsOff()
+        {
+            foreach (bool hide in new[] { true, false })
+            {
+                using var world = Configured("[Gameplay]\nHideDecorParticles = " + (hide ? "true" : "false") + "\n");
+                OpenMenu(world);
+                Place(world, "SledgeDemolisher", decor: true);
+                ItemDrop placed = Object.FindObjectsOfType<ItemDrop>().Single(d => d.name.StartsWith("SledgeDemolisher") && d.GetComponent<ZNetView>().GetZDO() != null);
+                Assert.Equal(!hide, placed.GetComponentInChildren<ParticleSystem>(true).isPlaying);
+            }
+        }
+
+        [Fact]
         public void HammerCarriesTheSourceEffectsOnlyWhenAskedAndKnown()
         {
             using (var world = new TestWorld())
