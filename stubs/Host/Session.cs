@@ -3,15 +3,8 @@
 // player (input) or reads what the player sees; Stop ends the game as it does (quit, destroy).
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
-using System.Linq;
-using System.Text;
-using System.Text.RegularExpressions;
-using BepInEx.Logging;
-using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using ValheimCreativeMenu;
 using Object = UnityEngine.Object;
 
