@@ -302,14 +302,13 @@ namespace ValheimCreativeMenu
             if ((rt.position - worldPosition).sqrMagnitude > 1e-6f) rt.position = worldPosition;
         }
 
-        /// <summary>Rewrites a button's label; a font size of -1 keeps the current one.</summary>
-        internal static void SetLabel(Button button, string text, float fontSize = -1f)
+        /// <summary>Rewrites a button's label.</summary>
+        internal static void SetLabel(Button button, string text)
         {
             if (button == null) return;
             TMP_Text label = button.GetComponentInChildren<TMP_Text>(true);
             if (label == null) return;
             label.text = text;
-            if (fontSize > 0f) label.fontSize = fontSize;
         }
 
         /// <summary>The lasting "active" look of tabs and toggles: a gold fill and a gold label.</summary>

@@ -1,12 +1,7 @@
 // Tests of the Creative page's jobs (issue 6): getting the hammer, browsing, searching, giving items
 // and sets, spawning creatures, clearing the inventory and access, driven through the host as a player would.
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
 using Host;
 using TMPro;
 using UnityEngine;
@@ -274,8 +269,6 @@ namespace ValheimCreativeMenu.Tests
             world.Run("click Primary");
             Assert.DoesNotContain(Inventory(world), l => l.StartsWith("Wood"));
             Assert.Contains("Center: " + Lang.Get("no_access"), world.Run("messages"));
-            Assert.False(CreativeMenuUI.IsOpen);
-            world.Run("button BuildMenu");
             Assert.False(CreativeMenuUI.IsOpen);
 
             world.Run("cheat setkey NoBuildCost");

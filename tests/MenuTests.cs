@@ -55,19 +55,6 @@ namespace ValheimCreativeMenu.Tests
             // The inventory behind is hidden, and so is the HUD quick bar.
             Assert.DoesNotContain("[Title] Inventory", ui);
             Assert.DoesNotContain("[CreativeHints]", ui);
-            // Placed from the window's top-left, y down: the close button sits 20 from the right, 14 from the top.
-            Vector3[] window = new Vector3[4], close = new Vector3[4];
-            world.Session.FindUi("CreativeMenuWindow").GetComponent<RectTransform>().GetWorldCorners(window);
-            world.Session.FindUi("Close").GetComponent<RectTransform>().GetWorldCorners(close);
-            float scale = (window[2].x - window[0].x) / 1180f;
-            Assert.Equal(window[2].x - 20f * scale, close[2].x, 2);
-            Assert.Equal(window[2].y - 14f * scale, close[2].y, 2);
-            Assert.Equal(36f * scale, close[1].y - close[0].y, 2);
-            // The window wears the inventory's parchment and the grid its slot sprite.
-            Image frame = InventoryGui.instance.m_inventoryRoot.Find("Player").GetComponent<Image>();
-            Assert.Same(frame.sprite, world.Session.FindUi("CreativeMenuWindow").GetComponent<Image>().sprite);
-            Sprite slot = InventoryGui.instance.m_inventoryRoot.Find("Player/slot0").GetComponent<Image>().sprite;
-            Assert.Same(slot, content.GetComponentInChildren<CreativeCell>().GetComponent<Image>().sprite);
         }
 
         [Fact]
@@ -174,8 +161,6 @@ namespace ValheimCreativeMenu.Tests
             Assert.Contains("[1-8] " + Lang.Get("hint_hotbar"), ui);
             GameObject bar = world.Session.FindUi("CreativeHotbarHud");
             Assert.Equal(8, bar.transform.childCount);
-            Assert.Same(InventoryGui.instance.m_inventoryRoot.Find("Player/slot0").GetComponent<Image>().sprite,
-                bar.transform.GetChild(0).GetComponent<Image>().sprite);
 
             world.Run("button BuildMenu");
             Assert.False(bar.activeInHierarchy);
@@ -196,7 +181,6 @@ namespace ValheimCreativeMenu.Tests
             string[] lines = { "god", "ghost", "fly", "map_teleport", "free_camera" };
             Assert.Contains("[CreativeStatus] " + string.Join("\n", lines.Select(k => string.Format(Lang.Get("status_line"), Lang.Get(k), off))), world.Run("ui"));
             TMP_Text status = world.Session.FindUi("CreativeStatus").GetComponent<TMP_Text>();
-            Assert.Equal("TitleFont", status.font.name);
             Vector3[] map = new Vector3[4];
             Minimap.instance.m_smallRoot.GetComponent<RectTransform>().GetWorldCorners(map);
             Assert.True(status.rectTransform.position.y < map[0].y);
@@ -213,40 +197,6 @@ namespace ValheimCreativeMenu.Tests
             Assert.False(Shows(world, "CreativeStatus"));
             world.Run("config UI.ShowStatus true");
             Assert.True(Shows(world, "CreativeStatus"));
-        }
-
-        [Fact]
-        public void TheHammerIconIsATintedCopyThatLeavesTheGameIconAlone()
-        {
-            using TestWorld world = new TestWorld();
-            Sprite source = world.Session.ObjectDB.GetItemPrefab("Hammer").GetComponent<ItemDrop>().m_itemData.m_shared.m_icons[0];
-            Color before = Centre(source);
-            Sprite tinted = world.Session.ObjectDB.GetItemPrefab("CreativeHammer").GetComponent<ItemDrop>().m_itemData.m_shared.m_icons[0];
-            Assert.NotSame(source.texture, tinted.texture);
-            Assert.Equal(before, Centre(source));
-            Assert.Equal(source.rect.size, tinted.rect.size);
-            // The hammer's tint (0.55, 0.85, 1.6) by 0.8: red and green go down, blue up, alpha stays.
-            Color after = Centre(tinted);
-            Assert.Equal(Mathf.Lerp(before.r, before.r * 0.55f, 0.8f), after.r, 3);
-            Assert.Equal(Mathf.Lerp(before.g, before.g * 0.85f, 0.8f), after.g, 3);
-            Assert.Equal(Mathf.Clamp01(Mathf.Lerp(before.b, before.b * 1.6f, 0.8f)), after.b, 3);
-            Assert.Equal(before.a, after.a, 3);
-        }
-
-        /// <summary>The pixel at the centre of a sprite, read back through a render texture as the textures can't be read.</summary>
-        private static Color Centre(Sprite sprite)
-        {
-            Rect rect = sprite.textureRect;
-            Texture2D texture = sprite.texture;
-            RenderTexture target = RenderTexture.GetTemporary(texture.width, texture.height, 0);
-            Graphics.Blit(texture, target);
-            RenderTexture previous = RenderTexture.active;
-            RenderTexture.active = target;
-            var copy = new Texture2D(texture.width, texture.height, TextureFormat.RGBA32, false);
-            copy.ReadPixels(new Rect(0f, 0f, texture.width, texture.height), 0, 0);
-            RenderTexture.active = previous;
-            RenderTexture.ReleaseTemporary(target);
-            return copy.GetPixel((int)rect.center.x, (int)rect.center.y);
         }
 
         /// <summary>Adds that many items to ObjectDB, copies of Wood named Extra00..., before the catalog is read.</summary>

@@ -1,14 +1,8 @@
 // Server jobs: admin-only sync between a dedicated server and a client, a version mismatch, a server
 // without the plug-in. Each runs the built host (Host.dll) as two processes on 127.0.0.1.
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using Xunit;
 
 namespace ValheimCreativeMenu.Tests

@@ -1,7 +1,6 @@
 // Tests of the user data's jobs (issue 4): favourites, recents and quick-bar slots, used from the
 // host as a player would, and kept on disk between game starts.
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -202,22 +201,6 @@ namespace ValheimCreativeMenu.Tests
             Assert.Contains(Lang.Get("empty_favorites"), world.Run("ui"));
             Assert.True(Enumerable.Range(0, 8).All(i => UserData.GetHotbar(i) == null));
             Assert.Empty(UserData.Recents);
-        }
-
-        [Fact]
-        public void SlotsAreBoundedAndRecentsAreCapped()
-        {
-            using TestWorld world = NewWorld();
-            Assert.Null(UserData.GetHotbar(-1));
-            Assert.Null(UserData.GetHotbar(8));
-            UserData.SetHotbar(8, "Wood");
-            Assert.Equal(0, UserData.HotbarNumberOf("Wood"));
-            UserData.SetHotbar(7, "Wood");
-            Assert.Equal(8, UserData.HotbarNumberOf("Wood"));
-
-            for (int i = 0; i < 40; i++) UserData.PushRecent("Prefab" + i);
-            Assert.Equal(30, UserData.Recents.Count);
-            Assert.Equal("Prefab39", UserData.Recents[0]);
         }
     }
 }

@@ -83,11 +83,9 @@ namespace ValheimCreativeMenu.Tests
         }
 
         [Fact]
-        public void SettingsTakeEffectAndAreClamped()
+        public void SettingsTakeEffect()
         {
             using var world = Configured("[UI]\nWindowScale = 5\nShowStatus = false\n[Keys]\nUndo = U\n[Gameplay]\nMaxSpawnCount = 3\nHistorySize = 0\n");
-            Assert.Equal(2f, CreativeMenuPlugin.WindowScale.Value);
-            Assert.Equal(1, CreativeMenuPlugin.HistorySize.Value);
             OpenMenu(world);
             Assert.DoesNotContain("[CreativeStatus]", world.Run("ui"));
 

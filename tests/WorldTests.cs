@@ -1,10 +1,5 @@
 // Tests of the World page and WorldActions: weather, time and wind for the player; kill, tame,
 // clean, bosses and raids done by the server; the refusal of a client who is not admin.
-using System;
-using System.Diagnostics;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using Host;
 using UnityEngine;
 using Xunit;
