@@ -79,19 +79,27 @@ namespace ValheimCreativeMenu.Tests
         public void TabsAndOriginsListTheirEntriesAndACellFillsTheDetails()
         {
             using TestWorld world = NewWorld();
-            world.Session.ObjectDB.GetItemPrefab("CapeDeerHide").GetComponent<ItemDrop>().m_itemData.m_shared.m_dlc = "SomeDlc";
             OpenMenu(world);
 
+            // The DLC piece and helmet are filed under DLC alone, not under Building or Armor.
             var expected = new (string Tab, int Count)[]
             {
-                ("TabAll", 33), ("TabWeaponsTools", 5), ("TabArmor", 3), ("TabConsumables", 3),
-                ("TabMaterials", 8), ("TabPieces", 7), ("TabNature", 3), ("TabCreatures", 2), ("TabBosses", 1), ("TabDlc", 1),
+                ("TabAll", 35), ("TabWeaponsTools", 5), ("TabArmor", 4), ("TabConsumables", 3),
+                ("TabMaterials", 8), ("TabPieces", 7), ("TabNature", 3), ("TabCreatures", 2), ("TabBosses", 1), ("TabDlc", 2),
             };
             foreach (var (tab, count) in expected)
             {
                 world.Run("click " + tab);
                 Assert.True(count == Results(world), tab + ": " + Text(world, "Counter"));
             }
+            Select(world, "piece_dlc_banner");
+            UnityEngine.UI.Image icon = world.Session.FindUi("IconSlot/Icon").GetComponent<UnityEngine.UI.Image>();
+            Assert.Contains(Lang.Get("dlc_owned"), Text(world, "Info"));
+            Assert.Equal(1f, icon.color.a);
+            Select(world, "HelmetDlc");
+            Assert.Contains(Lang.Get("dlc_not_owned"), Text(world, "Info"));
+            Assert.Equal(0.4f, icon.color.a, 3);
+            Type(world, "Search", "");
             world.Run("click TabAll");
             world.Run("click SourceMods");
             Assert.Equal(2, Results(world));

@@ -102,7 +102,7 @@ namespace Host
                 env.m_environments.Add(new EnvSetup { m_name = name });
             }
             systems.AddComponent<ZoneSystem>();
-            systems.AddComponent<DLCMan>();
+            systems.AddComponent<DLCMan>().m_installed.Add("DecorPack");
             RandEventSystem events = systems.AddComponent<RandEventSystem>();
             events.m_events.Add(new RandomEvent { m_name = "army_wolves", m_duration = 90f, m_startMessage = "The wolves are coming!", m_endMessage = "The wolves are gone." });
             events.m_events.Add(new RandomEvent { m_name = "army_skeletons", m_duration = 90f, m_startMessage = "The dead rise!", m_endMessage = "The dead rest again." });

@@ -105,6 +105,10 @@ namespace Host
             hammer.GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces = table;
             hammer.GetComponent<ItemDrop>().m_itemData.m_shared.m_useDurability = true;
 
+            // DLC content: a piece of a DLC that the host's DLCMan lists as installed, an item of one it doesn't
+            BuildPiece("piece_dlc_banner", "$piece_dlc_banner", Piece.PieceCategory.Furniture, new Vector3(1f, 2f, 0.2f)).GetComponent<Piece>().m_dlc = "DecorPack";
+            Item("HelmetDlc", "$item_helmet_dlc", ItemDrop.ItemData.ItemType.Helmet, 1).GetComponent<ItemDrop>().m_itemData.m_shared.m_dlc = "ArmourPack";
+
             // Nature: the carrot sapling grows into the carrot plant; the raspberry bush
             GameObject carrotPlant = BuildPickable("Pickable_Carrot", carrot, 1, 0f);
             GameObject sapling = Prefab("sapling_carrot", "piece_nonsolid");
