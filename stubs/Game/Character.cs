@@ -148,8 +148,6 @@ public partial class Character : MonoBehaviour
 
     public bool IsBoss() => m_boss;
 
-    public bool IsPlayer() => this is Player;
-
     public int GetLevel() => m_level;
 
     /// <summary>Sets the level (stored in the ZDO), its max health and its look.</summary>

@@ -1,12 +1,10 @@
 // Stand-in of the game's Chat: only whether its input field has focus.
 using UnityEngine;
 
-/// <summary>The chat window; HasFocus is true while the player types in it.</summary>
+/// <summary>The chat window; nobody types in it here, so HasFocus is false.</summary>
 public partial class Chat : MonoBehaviour
 {
     public static Chat instance;
-
-    private bool m_focused;
 
     private void Awake()
     {
@@ -18,11 +16,5 @@ public partial class Chat : MonoBehaviour
         if (instance == this) instance = null;
     }
 
-    public bool HasFocus() => m_focused;
-
-    /// <summary>Host-facing: gives or takes the chat input focus.</summary>
-    public void SetFocus(bool focused)
-    {
-        m_focused = focused;
-    }
+    public bool HasFocus() => false;
 }

@@ -44,9 +44,6 @@ public partial class EnemyHud : MonoBehaviour
         UpdateHuds(Player.m_localPlayer, Time.deltaTime);
     }
 
-    /// <summary>Host-facing: the creatures that have a HUD now.</summary>
-    public List<Character> GetShownCharacters() => new List<Character>(m_huds.Keys);
-
     /// <summary>Host-facing: the HUD object of a creature, or null.</summary>
     public GameObject GetHudObject(Character character)
     {

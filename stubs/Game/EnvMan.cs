@@ -70,12 +70,6 @@ public partial class EnvMan : MonoBehaviour
         return m_debugTimeOfDay ? Mathf.Repeat(m_debugTime, 1f) : Mathf.Repeat(m_startDayFraction + Time.time / m_dayLengthSec, 1f);
     }
 
-    public bool IsDay()
-    {
-        float fraction = GetDayFraction();
-        return fraction > 0.25f && fraction < 0.75f;
-    }
-
     /// <summary>The direction the wind blows to, in degrees around the up axis (0 = +z).</summary>
     public float GetWindAngle()
     {

@@ -3,5 +3,4 @@ using UnityEngine;
 
 public partial class Floating : MonoBehaviour
 {
-    public float m_waterLevelOffset;
 }

@@ -124,12 +124,7 @@ public partial class Humanoid : Character
             || m_helmetItem == item || m_shoulderItem == item || m_utilityItem == item);
     }
 
-    /// <summary>Same as IsItemEquiped.</summary>
-    public bool IsItemEquipped(ItemDrop.ItemData item) => IsItemEquiped(item);
-
     public ItemDrop.ItemData GetRightItem() => m_rightItem;
-
-    public ItemDrop.ItemData GetLeftItem() => m_leftItem;
 
     /// <summary>Equips the item, or unequips it when it is equipped.</summary>
     public void ToggleEquipped(ItemDrop.ItemData item)

@@ -5,7 +5,6 @@ using UnityEngine;
 
 public partial class Inventory
 {
-    private readonly string m_name;
     private readonly Sprite m_bkg;
     private readonly int m_width;
     private readonly int m_height;
@@ -16,17 +15,14 @@ public partial class Inventory
 
     public Inventory(string name, Sprite bkg, int w, int h)
     {
-        m_name = name;
         m_bkg = bkg;
         m_width = w;
         m_height = h;
     }
 
-    public string GetName() => m_name;
     public int GetWidth() => m_width;
     public int GetHeight() => m_height;
     public List<ItemDrop.ItemData> GetAllItems() => m_inventory;
-    public int NrOfItems() => m_inventory.Count;
     public int GetEmptySlots() => m_width * m_height - m_inventory.Count;
 
     public ItemDrop.ItemData GetItemAt(int x, int y)
@@ -204,8 +200,6 @@ public partial class Inventory
         }
         return count;
     }
-
-    public bool HaveItem(string name) => CountItems(name) > 0;
 
     public bool ContainsItem(ItemDrop.ItemData item) => m_inventory.Contains(item);
 

@@ -10,7 +10,6 @@ public partial class InventoryGui : MonoBehaviour
     public RectTransform m_inventoryRoot;
 
     private bool m_visible;
-    private Container m_currentContainer;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void Awake()
@@ -39,14 +38,10 @@ public partial class InventoryGui : MonoBehaviour
 
     public static bool IsVisible() => instance != null && instance.m_visible;
 
-    /// <summary>The container shown beside the player's inventory (null: none).</summary>
-    public Container GetCurrentContainer() => m_currentContainer;
-
     /// <summary>Shows the inventory, with a container beside it when one is given.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Show(Container container, int activeGroup = 1)
     {
-        m_currentContainer = container;
         m_visible = true;
         if (m_inventoryRoot != null) m_inventoryRoot.gameObject.SetActive(true);
     }
@@ -54,7 +49,6 @@ public partial class InventoryGui : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Hide()
     {
-        m_currentContainer = null;
         m_visible = false;
         if (m_inventoryRoot != null) m_inventoryRoot.gameObject.SetActive(false);
     }

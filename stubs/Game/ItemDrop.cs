@@ -10,7 +10,6 @@ public partial class ItemDrop : MonoBehaviour
     public static readonly List<ItemDrop> s_instances = new List<ItemDrop>();
 
     public ItemData m_itemData = new ItemData();
-    public bool m_autoPickup = true;
     /// <summary>Seconds an item lies on the ground before it despawns.</summary>
     public float m_despawnTime = 3600f;
     public GameObject m_pieceEnableObj;
@@ -220,18 +219,11 @@ public partial class ItemDrop : MonoBehaviour
             public float m_durabilityPerLevel = 50f;
             public bool m_useDurability;
             public int m_variants;
-            public float m_weight = 1f;
             public string m_setName = "";
             public int m_setSize;
             public PieceTable m_buildPieces;
             public float m_food;
-            public float m_foodStamina;
-            public float m_foodEitr;
-            public float m_foodBurnTime;
-            public bool m_teleportable = true;
             public StatusEffect m_consumeStatusEffect;
-            public StatusEffect m_equipStatusEffect;
-            public StatusEffect m_setStatusEffect;
         }
     }
 }

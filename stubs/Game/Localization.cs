@@ -1,13 +1,12 @@
-// Stand-in of the game's Localization: a word table that replaces $tokens, the selected language and bound-key names.
+// Stand-in of the game's Localization: $tokens shown as "[token]", the selected language and bound-key names.
 using System.Collections.Generic;
 using System.Text;
 
-/// <summary>Translates "$token" words from a table; an unknown token shows as "[token]".</summary>
+/// <summary>Has no word table: every "$token" shows as "[token]", as an unknown token does.</summary>
 public partial class Localization
 {
     private static Localization s_instance;
 
-    private readonly Dictionary<string, string> m_words = new Dictionary<string, string>();
     private string m_language = "English";
 
     public static Localization instance => s_instance ?? (s_instance = new Localization());
@@ -20,13 +19,7 @@ public partial class Localization
         m_language = string.IsNullOrEmpty(language) ? "English" : language;
     }
 
-    /// <summary>Host-facing: adds or replaces a word; the key is the token without '$' (e.g. "item_wood").</summary>
-    public void AddWord(string key, string text)
-    {
-        m_words[key.TrimStart('$')] = text;
-    }
-
-    /// <summary>Replaces every $token (letters, digits, '_') with its word.</summary>
+    /// <summary>Replaces every $token (letters, digits, '_') with "[token]".</summary>
     public string Localize(string text)
     {
         if (string.IsNullOrEmpty(text) || text.IndexOf('$') < 0) return text;
@@ -43,7 +36,7 @@ public partial class Localization
                 continue;
             }
             string token = text.Substring(i + 1, end - i - 1);
-            sb.Append(m_words.TryGetValue(token, out string word) ? word : "[" + token + "]");
+            sb.Append("[" + token + "]");
             i = end;
         }
         return sb.ToString();

@@ -80,12 +80,6 @@ public partial class MessageHud : MonoBehaviour
         return shown;
     }
 
-    /// <summary>Host-facing: the centre text still on screen, or "" once it has faded.</summary>
-    public string GetCenterText()
-    {
-        return CenterAlpha() > 0f ? m_center.m_text : string.Empty;
-    }
-
     /// <summary>Host-facing: the top-left lines still on screen, oldest first.</summary>
     public List<string> GetTopLeftTexts()
     {

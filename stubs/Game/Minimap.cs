@@ -84,12 +84,6 @@ public partial class Minimap : MonoBehaviour
         }
     }
 
-    public bool IsExplored(Vector3 point)
-    {
-        WorldToCell(point, out int x, out int y);
-        return x >= 0 && y >= 0 && x < m_textureSize && y < m_textureSize && m_explored[y * m_textureSize + x];
-    }
-
     /// <summary>Host-facing: the number of explored cells (of m_textureSize squared).</summary>
     public int GetExploredCount()
     {

@@ -47,8 +47,6 @@ public partial class Pickable : MonoBehaviour
 
     public bool GetPicked() => m_picked;
 
-    public bool GetEnabled() => m_enabled;
-
     /// <summary>Sets the picked state, stored in the ZDO by its owner.</summary>
     public void SetPicked(bool picked)
     {

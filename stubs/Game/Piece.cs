@@ -44,7 +44,6 @@ public partial class Piece : MonoBehaviour
 
     public Heightmap.Biome m_onlyInBiome;
     public bool m_groundOnly;
-    public bool m_groundPiece;
     public bool m_cultivatedGroundOnly;
     public bool m_vegetationGroundOnly;
     public bool m_allowedInDungeons;
@@ -83,6 +82,4 @@ public partial class Piece : MonoBehaviour
     }
 
     public long GetCreator() => m_nview != null && m_nview.IsValid() ? m_nview.GetZDO().GetLong(ZDOVars.s_creator, 0L) : 0L;
-
-    public bool IsPlacedByPlayer() => GetCreator() != 0L;
 }

@@ -79,16 +79,6 @@ public partial class PieceTable : MonoBehaviour
         return piece != null ? piece.gameObject : null;
     }
 
-    public int GetSelectedCategory() => m_selectedCategory;
-
-    public void SetCategory(int index)
-    {
-        if (index >= 0 && index < m_availablePiecesByCategory.Count)
-        {
-            m_selectedCategory = index;
-        }
-    }
-
     /// <summary>Selects that piece (its category becomes the selected one); false when it is not available.</summary>
     public bool SetSelected(Piece piece)
     {

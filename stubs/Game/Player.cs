@@ -84,8 +84,6 @@ public partial class Player : Humanoid
         m_localPlayer = this;
     }
 
-    public static List<Player> GetAllPlayers() => s_players;
-
     public long GetPlayerID() => m_playerID;
 
     /// <summary>Called once the player has spawned in the world.</summary>
@@ -255,25 +253,9 @@ public partial class Player : Humanoid
     public float GetMaxStamina() => m_maxStamina;
     public void AddStamina(float v) => m_stamina = Mathf.Clamp(m_stamina + v, 0f, m_maxStamina);
 
-    public void UseStamina(float v)
-    {
-        if (!m_godMode)
-        {
-            AddStamina(-v);
-        }
-    }
-
     public float GetEitr() => m_eitr;
     public float GetMaxEitr() => m_maxEitr;
     public void AddEitr(float v) => m_eitr = Mathf.Clamp(m_eitr + v, 0f, m_maxEitr);
-
-    public void UseEitr(float v)
-    {
-        if (!m_godMode)
-        {
-            AddEitr(-v);
-        }
-    }
 
     public Skills GetSkills() => m_skills;
 

@@ -1,4 +1,4 @@
-// Stand-in of the game's PrivateArea: a ward; inside an active ward only its builder and permitted players may build or remove.
+// Stand-in of the game's PrivateArea: a ward; inside an active ward only its builder may build or remove.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -14,7 +14,6 @@ public partial class PrivateArea : MonoBehaviour
     [NonSerialized] private ZNetView m_nview;
     [NonSerialized] private Piece m_piece;
     [NonSerialized] private bool m_enabled;
-    [NonSerialized] private readonly List<long> m_permitted = new List<long>();
 
     private void Awake()
     {
@@ -27,8 +26,6 @@ public partial class PrivateArea : MonoBehaviour
 
     private void OnDisable() => s_allAreas.Remove(this);
 
-    public bool IsEnabled() => m_enabled;
-
     public void SetEnabled(bool enabled)
     {
         m_enabled = enabled;
@@ -38,19 +35,11 @@ public partial class PrivateArea : MonoBehaviour
         }
     }
 
-    public void AddPermitted(long playerID)
-    {
-        if (!m_permitted.Contains(playerID))
-        {
-            m_permitted.Add(playerID);
-        }
-    }
-
-    /// <summary>Whether the player may use this ward's area: its builder (or a ward no one built) or a permitted player.</summary>
+    /// <summary>Whether the player may use this ward's area: its builder (or a ward no one built).</summary>
     public bool HaveAccess(long playerID)
     {
         long creator = m_piece != null ? m_piece.GetCreator() : 0L;
-        return creator == 0L || creator == playerID || m_permitted.Contains(playerID);
+        return creator == 0L || creator == playerID;
     }
 
     public bool IsInside(Vector3 point, float radius)

@@ -33,8 +33,6 @@ public partial class RandEventSystem : MonoBehaviour
 
     public static bool HaveActiveEvent() => instance != null && instance.m_randomEvent != null;
 
-    public RandomEvent GetCurrentRandomEvent() => m_randomEvent;
-
     /// <summary>The running event (null: none).</summary>
     public RandomEvent GetActiveEvent() => m_randomEvent;
 

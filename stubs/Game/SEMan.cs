@@ -61,15 +61,6 @@ public partial class SEMan
         return true;
     }
 
-    public void RemoveAllStatusEffects(bool quiet = false)
-    {
-        foreach (StatusEffect effect in m_statusEffects)
-        {
-            Object.Destroy(effect);
-        }
-        m_statusEffects.Clear();
-    }
-
     public List<StatusEffect> GetStatusEffects() => new List<StatusEffect>(m_statusEffects);
 
     /// <summary>Ticks every effect and removes those that are done.</summary>

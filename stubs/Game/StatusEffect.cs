@@ -4,7 +4,6 @@ using UnityEngine;
 public partial class StatusEffect : ScriptableObject
 {
     public string m_name = "";
-    public string m_tooltip = "";
     public Sprite m_icon;
     public float m_ttl;
 
@@ -26,12 +25,6 @@ public partial class StatusEffect : ScriptableObject
     public virtual bool IsDone() => m_ttl > 0f && m_time >= m_ttl;
 
     public void ResetTime() => m_time = 0f;
-
-    public float GetDuration() => m_time;
-
-    public float GetRemaningTime() => m_ttl - m_time;
-
-    public Character GetCharacter() => m_character;
 
     /// <summary>A fresh copy of this effect (keeps the name, so its hash stays the same).</summary>
     public StatusEffect Clone()

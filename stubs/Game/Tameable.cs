@@ -5,9 +5,6 @@ using UnityEngine;
 
 public partial class Tameable : MonoBehaviour
 {
-    public float m_tamingTime = 1800f;
-    public bool m_commandable;
-
     [NonSerialized] private Character m_character;
     [NonSerialized] private ZNetView m_nview;
 

@@ -33,11 +33,9 @@ public partial class ZDO
 
     public bool IsOwner() => m_owner == s_localOwner;
     public void SetOwner(long owner) => m_owner = owner;
-    public long GetOwner() => m_owner;
     public bool IsValid() => !m_destroyed;
     public Vector3 GetPosition() => m_position;
     public void SetPosition(Vector3 pos) => m_position = pos;
-    public Quaternion GetRotation() => m_rotation;
     public void SetRotation(Quaternion rot) => m_rotation = rot;
     public int GetPrefab() => m_prefab;
 

@@ -15,6 +15,4 @@ public static partial class ZDOVars
     public static int s_quality = "quality".GetStableHashCode();
     public static int s_variant = "variant".GetStableHashCode();
     public static int s_creator = "creator".GetStableHashCode();
-    public static int s_permitted = "permitted".GetStableHashCode();
-    public static int s_scale = "scale".GetStableHashCode();
 }

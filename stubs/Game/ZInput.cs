@@ -76,14 +76,6 @@ public partial class ZInput
         return false;
     }
 
-    /// <summary>Host-facing: the names of every bound button.</summary>
-    public static List<string> GetButtonNames()
-    {
-        var names = new List<string>(s_keys.Keys);
-        names.AddRange(s_mouse.Keys);
-        return names;
-    }
-
     /// <summary>Readable name of the key or mouse button bound to a button, or "" when it has none.</summary>
     public static string GetBoundKeyName(string name)
     {

@@ -29,7 +29,6 @@ public partial class ZNet : MonoBehaviour
 
     private long m_uid;
     private bool m_isServer = true;
-    private bool m_dedicated;
     private bool m_localAdmin;
     private TcpListener m_listener;
     private ZNetPeer m_serverPeer;
@@ -62,8 +61,6 @@ public partial class ZNet : MonoBehaviour
 
     public bool IsServer() => m_isServer;
 
-    public bool IsDedicated() => m_dedicated;
-
     public long GetUID() => m_uid;
 
     /// <summary>The host (server) always; a client when the server's admin list holds its id.</summary>
@@ -71,9 +68,6 @@ public partial class ZNet : MonoBehaviour
 
     /// <summary>A client's connection to the server; null on the server.</summary>
     public ZNetPeer GetServerPeer() => m_isServer ? null : m_serverPeer;
-
-    /// <summary>The connected peers (a client has only the server).</summary>
-    public List<ZNetPeer> GetPeers() => new List<ZNetPeer>(m_peers);
 
     public ZNetPeer GetPeer(long uid) => m_peers.Find(p => p.m_uid == uid);
 
@@ -98,11 +92,10 @@ public partial class ZNet : MonoBehaviour
         }
     }
 
-    /// <summary>Host-facing: listens on 127.0.0.1:port as the server (dedicated: without a local player).</summary>
-    public void StartServer(int port, bool clientsAreAdmin, bool dedicated = true)
+    /// <summary>Host-facing: listens on 127.0.0.1:port as the server.</summary>
+    public void StartServer(int port, bool clientsAreAdmin)
     {
         m_isServer = true;
-        m_dedicated = dedicated;
         m_clientsAreAdmin = clientsAreAdmin;
         m_listener = new TcpListener(IPAddress.Loopback, port);
         m_listener.Start();
@@ -116,7 +109,6 @@ public partial class ZNet : MonoBehaviour
     public bool Connect(int port, string id = "client", int timeoutMs = 10000)
     {
         m_isServer = false;
-        m_dedicated = false;
         var socket = new TcpClient();
         try
         {

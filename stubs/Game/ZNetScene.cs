@@ -74,12 +74,6 @@ public partial class ZNetScene : MonoBehaviour
         }
     }
 
-    /// <summary>The live object of a ZDO, or null.</summary>
-    public ZNetView FindInstance(ZDO zdo) => zdo != null && m_instances.TryGetValue(zdo, out ZNetView nview) && nview != null ? nview : null;
-
-    /// <summary>Every ZDO whose object is loaded.</summary>
-    public List<ZDO> GetLoadedZDOs() => new List<ZDO>(m_instances.Keys);
-
     /// <summary>Host-facing: makes the object of a ZDO again from its prefab, the ZDO attached ("loaded again").</summary>
     public GameObject CreateObject(ZDO zdo)
     {

@@ -12,8 +12,6 @@ public partial class ZNetView : MonoBehaviour
     /// <summary>While true, waking ZNetViews get no ZDO (placement ghosts).</summary>
     public static bool m_forceDisableInit;
 
-    public bool m_persistent = true;
-
     [NonSerialized] private ZDO m_zdo;
     [NonSerialized] private Dictionary<int, Delegate> m_functions;
 
@@ -78,20 +76,9 @@ public partial class ZNetView : MonoBehaviour
         }
     }
 
-    /// <summary>Forgets the ZDO (the object is being removed).</summary>
-    public void ResetZDO()
-    {
-        m_zdo = null;
-    }
-
     public void Register(string name, Action<long> f) => m_functions[name.GetStableHashCode()] = f;
     public void Register<T>(string name, Action<long, T> f) => m_functions[name.GetStableHashCode()] = f;
     public void Register<T, U>(string name, Action<long, T, U> f) => m_functions[name.GetStableHashCode()] = f;
-
-    public void Unregister(string name)
-    {
-        m_functions.Remove(name.GetStableHashCode());
-    }
 
     /// <summary>Runs the named RPC of this object with the local peer as sender (every target is local here).</summary>
     public void InvokeRPC(long targetID, string method, params object[] parameters)

@@ -31,8 +31,6 @@ public partial class ZoneSystem : MonoBehaviour
 
     public bool GetGlobalKey(string name) => name != null && m_globalKeys.Contains(name.ToLowerInvariant());
 
-    public List<string> GetGlobalKeys() => new List<string>(m_globalKeys);
-
     public void SetGlobalKey(GlobalKeys key) => SetGlobalKey(key.ToString());
 
     public void SetGlobalKey(string name)
@@ -49,13 +47,6 @@ public partial class ZoneSystem : MonoBehaviour
         if (string.IsNullOrEmpty(name)) return;
         m_globalKeys.Remove(name.ToLowerInvariant());
         Changed(RpcRemove, name);
-    }
-
-    /// <summary>Host-facing: removes every key.</summary>
-    public void ResetGlobalKeys()
-    {
-        m_globalKeys.Clear();
-        SendKeys(ZRoutedRpc.Everybody);
     }
 
     private void Changed(string rpc, string name)
