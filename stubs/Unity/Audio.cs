@@ -11,10 +11,8 @@ namespace UnityEngine
     public partial class AudioSource : Behaviour
     {
         public AudioClip clip { get; set; }
-        public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool playOnAwake { get; set; } = true;
         public bool isPlaying { get; private set; }
 
         /// <summary>Stand-in only: every clip played, in order.</summary>

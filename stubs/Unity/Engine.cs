@@ -371,14 +371,6 @@ namespace UnityEngine
             }
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner)
-        {
-            foreach (Coroutine co in _coroutines.Where(c => c._owner == owner).ToList())
-            {
-                StopCoroutine(co);
-            }
-        }
-
         private static void RunCoroutines()
         {
             foreach (Coroutine co in _coroutines.ToList())
@@ -459,10 +451,6 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => time;
-        public static float fixedTime => time;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
 
@@ -487,7 +475,6 @@ namespace UnityEngine
     {
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
-        public static float dpi => 96f;
     }
 
     public enum LogType { Error, Assert, Warning, Log, Exception }
@@ -499,7 +486,6 @@ namespace UnityEngine
         public static void LogWarning(object message) => Write(message, LogType.Warning);
         public static void LogError(object message) => Write(message, LogType.Error);
         public static void LogException(Exception e) => Write(e, LogType.Exception);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
 
         private static void Write(object message, LogType type)
         {
@@ -525,17 +511,12 @@ namespace UnityEngine
         internal static void RaiseLog(string c, string s, LogType t) => logMessageReceived?.Invoke(c, s, t);
 
         public static bool isPlaying => true;
-        public static bool isBatchMode => true;
         public static string version => "stand-in";
-        public static string persistentDataPath => System.IO.Path.Combine(Environment.CurrentDirectory, "PersistentData");
         public static void Quit() => Engine.Quit();
     }
-
-    public enum CursorLockMode { None, Locked, Confined }
 
     public static partial class Cursor
     {
         public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
     }
 }

@@ -24,7 +24,6 @@ namespace UnityEngine.EventSystems
     public abstract partial class UIBehaviour : MonoBehaviour
     {
         public virtual bool IsActive() => isActiveAndEnabled;
-        public bool IsDestroyed() => this == null;
     }
 
     public abstract partial class BaseRaycaster : UIBehaviour { }
@@ -35,7 +34,6 @@ namespace UnityEngine.EventSystems
 
         public object currentInputModule { get; private set; }
         public bool used { get; private set; }
-        public GameObject selectedObject { get { return EventSystem.current?.currentSelectedGameObject; } set { EventSystem.current?.SetSelectedGameObject(value); } }
         public void Use() { used = true; }
         public void Reset() { used = false; }
     }
@@ -43,7 +41,6 @@ namespace UnityEngine.EventSystems
     public partial struct RaycastResult
     {
         public GameObject gameObject { get; set; }
-        public bool isValid => gameObject != null;
         public Vector2 screenPosition { get; set; }
     }
 
@@ -64,7 +61,6 @@ namespace UnityEngine.EventSystems
         public bool eligibleForClick { get; set; }
         public int pointerId { get; set; } = -1;
         public Camera pressEventCamera { get; set; }
-        public Camera enterEventCamera { get; set; }
         public GameObject pointerEnter { get; set; }
         public GameObject pointerPress { get; set; }
         public GameObject rawPointerPress { get; set; }
@@ -84,9 +80,7 @@ namespace UnityEngine.EventSystems
         private GameObject _hovered;
 
         public static EventSystem current { get; set; }
-        public GameObject currentSelectedGameObject => _selected;
         public bool alreadySelecting { get; private set; }
-        public bool sendNavigationEvents { get; set; } = true;
 
         protected virtual void OnEnable() { current = this; }
 

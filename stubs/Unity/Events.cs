@@ -14,12 +14,6 @@ namespace UnityEngine.Events
     {
         internal readonly List<Delegate> _listeners = new List<Delegate>();
 
-        public void RemoveAllListeners() => _listeners.Clear();
-        public int GetPersistentEventCount() => 0;
-
-        /// <summary>Stand-in only: number of runtime listeners.</summary>
-        public int ListenerCount => _listeners.Count;
-
         internal List<Delegate> Snapshot() => _listeners.ToList();
     }
 

@@ -181,7 +181,5 @@ namespace UnityEngine
             }
             return null;
         }
-
-        public static GameObject FindWithTag(string tag) => Engine.AllObjects.FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
     }
 }

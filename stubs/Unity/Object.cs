@@ -21,7 +21,6 @@ namespace UnityEngine
         }
 
         public virtual string name { get { return _name; } set { _name = value ?? ""; } }
-        public HideFlags hideFlags { get; set; }
 
         public int GetInstanceID() => _id;
 
@@ -63,9 +62,6 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => Engine.SceneObjects(typeof(T), includeInactive).Cast<T>().ToArray();
         public static Object[] FindObjectsOfType(Type type) => Engine.SceneObjects(type, false).ToArray();
     }
-
-    [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 52, HideAndDontSave = 61 }
 
     /// <summary>Data object not attached to a GameObject; CreateInstance calls Awake and OnEnable.</summary>
     public partial class ScriptableObject : Object

@@ -60,14 +60,8 @@ namespace UnityEngine
 
     public partial class Rigidbody : Component
     {
-        public Vector3 velocity { get; set; }
-        public Vector3 angularVelocity { get; set; }
-        public float mass { get; set; } = 1f;
-        public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
         public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
-        public void AddForce(Vector3 force) { velocity += force / mass; }
     }
 
     public partial struct RaycastHit
@@ -180,8 +174,5 @@ namespace UnityEngine
             }
             return mask;
         }
-
-        /// <summary>Host-facing: names a layer.</summary>
-        public static void SetLayerName(int layer, string name) { _names[layer] = name; }
     }
 }

@@ -40,27 +40,21 @@ namespace UnityEngine
         public Shader shader { get; set; }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public int renderQueue { get; set; } = -1;
 
         public bool HasProperty(string name) => _properties.ContainsKey(name);
         public void SetFloat(string name, float value) => _properties[name] = value;
         public float GetFloat(string name) => _properties.TryGetValue(name, out object v) && v is float f ? f : 0f;
-        public void SetInt(string name, int value) => SetFloat(name, value);
         public int GetInt(string name) => (int)GetFloat(name);
         public void SetColor(string name, Color value) => _properties[name] = value;
         public Color GetColor(string name) => _properties.TryGetValue(name, out object v) && v is Color c ? c : Color.clear;
         public void SetTexture(string name, Texture value) => _properties[name] = value;
         public Texture GetTexture(string name) => _properties.TryGetValue(name, out object v) ? v as Texture : null;
-        public void SetVector(string name, Vector4 value) => _properties[name] = value;
-        public void EnableKeyword(string keyword) { }
-        public void DisableKeyword(string keyword) { }
     }
 
     public partial class Mesh : Object
     {
         public Bounds bounds { get; set; } = new Bounds(Vector3.zero, Vector3.one);
         public bool isReadable { get; set; } = true;
-        public int vertexCount { get; set; }
         public void RecalculateBounds() { }
     }
 
@@ -76,7 +70,6 @@ namespace UnityEngine
         private Material[] _materials = new Material[0];
 
         public bool enabled { get; set; } = true;
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
         public int sortingOrder { get; set; }
         public Material sharedMaterial { get { return _materials.Length > 0 ? _materials[0] : null; } set { _materials = new[] { value }; } }
         public Material[] sharedMaterials { get { return (Material[])_materials.Clone(); } set { _materials = value != null ? (Material[])value.Clone() : new Material[0]; } }
@@ -135,15 +128,12 @@ namespace UnityEngine
     {
         private Vector3[] _positions = new Vector3[0];
 
-        public int positionCount { get { return _positions.Length; } set { Array.Resize(ref _positions, value); } }
-        public float widthMultiplier { get; set; } = 1f;
         public void SetPosition(int index, Vector3 p) { _positions[index] = p; }
         public Vector3 GetPosition(int index) => _positions[index];
     }
 
     public partial class TrailRenderer : Renderer
     {
-        public bool emitting { get; set; } = true;
         public float time { get; set; } = 5f;
         public void Clear() { }
     }
@@ -163,7 +153,6 @@ namespace UnityEngine
         private SkinnedMeshRenderer _shapeSkinned;
 
         public bool isPlaying { get; private set; } = true;
-        public bool isEmitting => isPlaying;
         public int particleCount { get; private set; }
         public ShapeModule shape => new ShapeModule(this);
 
@@ -239,7 +228,6 @@ namespace UnityEngine
         private LOD[] _lods = new LOD[0];
 
         public bool enabled { get; set; } = true;
-        public int lodCount => _lods.Length;
         public LOD[] GetLODs() => (LOD[])_lods.Clone();
         public void SetLODs(LOD[] lods) { _lods = lods != null ? (LOD[])lods.Clone() : new LOD[0]; }
         public void RecalculateBounds() { }
@@ -249,12 +237,6 @@ namespace UnityEngine
     public partial class Camera : Behaviour
     {
         public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
-        public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
-        public int cullingMask { get; set; } = -1;
-        public int pixelWidth => Screen.width;
-        public int pixelHeight => Screen.height;
     }
 
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
@@ -264,9 +246,7 @@ namespace UnityEngine
     {
         public RenderMode renderMode { get; set; }
         public int sortingOrder { get; set; }
-        public bool overrideSorting { get; set; }
         public float scaleFactor { get; set; } = 1f;
-        public Camera worldCamera { get; set; }
         public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>(true) == null;
         public Canvas rootCanvas => GetComponentsInParent<Canvas>(true).LastOrDefault() ?? this;
     }

@@ -45,7 +45,6 @@ namespace UnityEngine
     /// <summary>Texture whose pixels are read and written; Apply(_, true) makes it unreadable (GetPixels then throws).</summary>
     public partial class Texture2D : Texture
     {
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) { Allocate(width, height); format = textureFormat; }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height, textureFormat, mipChain) { }
 
@@ -73,10 +72,7 @@ namespace UnityEngine
             return r;
         }
 
-        public Color32[] GetPixels32() { CheckReadable(); return Array.ConvertAll(_pixels, c => (Color32)c); }
         public Color GetPixel(int x, int y) { CheckReadable(); return _pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
-        public Color GetPixelBilinear(float u, float v) { CheckReadable(); return Sample(u, v); }
-        public void SetPixel(int x, int y, Color c) { CheckReadable(); _pixels[y * width + x] = c; }
 
         public void SetPixels(Color[] colors)
         {
@@ -97,11 +93,9 @@ namespace UnityEngine
             }
         }
 
-        public void SetPixels32(Color32[] colors) => SetPixels(Array.ConvertAll(colors, c => (Color)c));
         public void Apply() => Apply(true, false);
         public void Apply(bool updateMipmaps) => Apply(updateMipmaps, false);
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { CheckReadable(); if (makeNoLongerReadable) { isReadable = false; } }
-        public bool Reinitialize(int w, int h) { CheckReadable(); Allocate(w, h); return true; }
 
         /// <summary>Copies a block of RenderTexture.active into this texture at (destX, destY).</summary>
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
@@ -122,21 +116,6 @@ namespace UnityEngine
                         _pixels[dy * width + dx] = rt._pixels[sy * rt.width + sx];
                     }
                 }
-            }
-        }
-
-        public static Texture2D whiteTexture
-        {
-            get
-            {
-                Texture2D t = new Texture2D(4, 4) { name = "white" };
-                Color[] c = new Color[16];
-                for (int i = 0; i < c.Length; i++)
-                {
-                    c[i] = Color.white;
-                }
-                t.SetPixels(c);
-                return t;
             }
         }
     }
@@ -162,7 +141,6 @@ namespace UnityEngine
         }
 
         public bool Create() => true;
-        public void Release() { }
     }
 
     public static partial class Graphics

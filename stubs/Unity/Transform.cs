@@ -23,7 +23,6 @@ namespace UnityEngine
         public virtual Vector3 localPosition { get { return _localPosition; } set { _localPosition = value; } }
         public Quaternion localRotation { get { return _localRotation; } set { _localRotation = value; } }
         public Vector3 localScale { get { return _localScale; } set { _localScale = value; } }
-        public Vector3 localEulerAngles { get { return _localRotation.eulerAngles; } set { _localRotation = Quaternion.Euler(value); } }
 
         public Vector3 position
         {
@@ -43,8 +42,6 @@ namespace UnityEngine
         public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;
 
-        public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
-        public void Translate(Vector3 v) { position += v; }
         public void Rotate(Vector3 euler) { _localRotation = _localRotation * Quaternion.Euler(euler); }
         public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
         public void LookAt(Vector3 worldPosition) { rotation = Quaternion.LookRotation(worldPosition - position); }
@@ -63,8 +60,6 @@ namespace UnityEngine
             return new Vector3(Div(v.x, _localScale.x), Div(v.y, _localScale.y), Div(v.z, _localScale.z));
         }
 
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
         private static float Div(float a, float b) => b == 0f ? 0f : a / b;
 
         public void SetParent(Transform p) => SetParent(p, true);
@@ -123,10 +118,6 @@ namespace UnityEngine
             return t;
         }
 
-        public Transform FindChild(string n) => Find(n);
-
-        public int GetSiblingIndex() => _parent == null ? 0 : _parent._children.IndexOf(this);
-
         public void SetSiblingIndex(int index)
         {
             if (_parent == null)
@@ -137,9 +128,7 @@ namespace UnityEngine
             _parent._children.Insert(Mathf.Clamp(index, 0, _parent._children.Count), this);
         }
 
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void DetachChildren() { foreach (Transform c in _children.ToList()) { c.SetParent(null, true); } }
     }
 
     /// <summary>UI transform: the rect follows the parent's rect through anchors, pivot, anchoredPosition and sizeDelta.</summary>
@@ -156,12 +145,6 @@ namespace UnityEngine
         public Vector2 pivot { get { return _pivot; } set { _pivot = value; } }
         public Vector2 anchoredPosition { get { return _anchoredPosition; } set { _anchoredPosition = value; } }
         public Vector2 sizeDelta { get { return _sizeDelta; } set { _sizeDelta = value; } }
-
-        public Vector3 anchoredPosition3D
-        {
-            get { return new Vector3(_anchoredPosition.x, _anchoredPosition.y, _localPosition.z); }
-            set { _anchoredPosition = value; _localPosition.z = value.z; }
-        }
 
         /// <summary>True for a root overlay canvas: it covers the screen, whatever its own values say.</summary>
         private bool IsScreenCanvas
@@ -241,31 +224,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            Rect pr = ParentRect;
-            int i = (int)axis;
-            Vector2 sd = _sizeDelta;
-            sd[i] = size - (i == 0 ? pr.width : pr.height) * (_anchorMax[i] - _anchorMin[i]);
-            _sizeDelta = sd;
-        }
-
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            float anchor = end ? 1f : 0f;
-            Vector2 min = _anchorMin, max = _anchorMax, sd = _sizeDelta, ap = _anchoredPosition;
-            min[axis] = anchor;
-            max[axis] = anchor;
-            sd[axis] = size;
-            ap[axis] = end ? -inset - size * (1f - _pivot[axis]) : inset + size * _pivot[axis];
-            _anchorMin = min;
-            _anchorMax = max;
-            _sizeDelta = sd;
-            _anchoredPosition = ap;
-        }
-
         /// <summary>World corners: bottom-left, top-left, top-right, bottom-right.</summary>
         public void GetWorldCorners(Vector3[] corners)
         {
@@ -293,9 +251,6 @@ namespace UnityEngine
             float x0 = c.Min(v => v.x), x1 = c.Max(v => v.x), y0 = c.Min(v => v.y), y1 = c.Max(v => v.y);
             return new Rect(x0, y0, x1 - x0, y1 - y0);
         }
-
-        public enum Axis { Horizontal, Vertical }
-        public enum Edge { Left, Right, Top, Bottom }
     }
 
     public static partial class RectTransformUtility

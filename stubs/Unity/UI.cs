@@ -15,20 +15,16 @@ namespace UnityEngine.UI
         public virtual Material material { get; set; }
         public RectTransform rectTransform => (RectTransform)transform;
         public Canvas canvas => GetComponentInParent<Canvas>(true);
-        public virtual void SetAllDirty() { }
-        public virtual void SetVerticesDirty() { }
         public virtual void SetNativeSize() { }
     }
 
     public abstract partial class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 
     public partial class Image : MaskableGraphic
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
 
         public Sprite sprite { get; set; }
         public Sprite overrideSprite { get { return _override ?? sprite; } set { _override = value; } }
@@ -36,11 +32,6 @@ namespace UnityEngine.UI
         public Type type { get; set; }
         public bool preserveAspect { get; set; }
         public float pixelsPerUnitMultiplier { get; set; } = 1f;
-        public FillMethod fillMethod { get; set; }
-        public float fillAmount { get { return _fill; } set { _fill = Mathf.Clamp01(value); } }
-        private float _fill = 1f;
-        public bool fillCenter { get; set; } = true;
-        public int fillOrigin { get; set; }
         public Texture mainTexture => overrideSprite?.texture;
 
         public override void SetNativeSize()
@@ -55,7 +46,6 @@ namespace UnityEngine.UI
     public partial class RawImage : MaskableGraphic
     {
         public Texture texture { get; set; }
-        public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
     }
 
     public partial struct ColorBlock
@@ -168,7 +158,6 @@ namespace UnityEngine.UI
         public float maxValue { get { return _max; } set { _max = value; Set(_value, true); } }
         public bool wholeNumbers { get { return _whole; } set { _whole = value; Set(_value, true); } }
         public float value { get { return _value; } set { Set(value, true); } }
-        public float normalizedValue { get { return Mathf.Approximately(_min, _max) ? 0f : Mathf.InverseLerp(_min, _max, _value); } set { value = Mathf.Lerp(_min, _max, value); } }
 
         public void SetValueWithoutNotify(float input) => Set(input, false);
 
@@ -236,7 +225,6 @@ namespace UnityEngine.UI
         public partial class ScrollRectEvent : UnityEvent<Vector2> { }
 
         private Scrollbar _vbar;
-        private Scrollbar _hbar;
 
         public RectTransform content { get; set; }
         public RectTransform viewport { get; set; }
@@ -246,8 +234,6 @@ namespace UnityEngine.UI
         public MovementType movementType { get; set; } = MovementType.Elastic;
         public float scrollSensitivity { get; set; } = 1f;
         public ScrollbarVisibility verticalScrollbarVisibility { get; set; }
-        public ScrollbarVisibility horizontalScrollbarVisibility { get; set; }
-        public Vector2 velocity { get; set; }
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
 
         public Scrollbar verticalScrollbar
@@ -255,15 +241,6 @@ namespace UnityEngine.UI
             get { return _vbar; }
             set { _vbar = value; _vbar?.onValueChanged.AddListener(v => { if (_vbar != null && _vbar.value == v) { SetNormalized(1, v); } }); }
         }
-
-        public Scrollbar horizontalScrollbar
-        {
-            get { return _hbar; }
-            set { _hbar = value; _hbar?.onValueChanged.AddListener(v => { if (_hbar != null && _hbar.value == v) { SetNormalized(0, v); } }); }
-        }
-
-        public float verticalNormalizedPosition { get { return GetNormalized(1); } set { SetNormalized(1, value); } }
-        public float horizontalNormalizedPosition { get { return GetNormalized(0); } set { SetNormalized(0, value); } }
 
         public Vector2 normalizedPosition
         {
@@ -308,12 +285,10 @@ namespace UnityEngine.UI
             Vector2 ap = content.anchoredPosition;
             ap[axis] += shift / scale;
             content.anchoredPosition = ap;
-            Scrollbar bar = axis == 0 ? _hbar : _vbar;
+            Scrollbar bar = axis == 0 ? null : _vbar;
             bar?.SetValueWithoutNotify(value);
             onValueChanged.Invoke(normalizedPosition);
         }
-
-        public void StopMovement() { velocity = Vector2.zero; }
 
         /// <summary>Wheel: moves by delta * scrollSensitivity pixels.</summary>
         public virtual void OnScroll(PointerEventData data)
@@ -350,7 +325,6 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public partial class Mask : UIBehaviour
     {
-        public bool showMaskGraphic { get; set; } = true;
         public RectTransform rectTransform => (RectTransform)transform;
     }
 
@@ -358,12 +332,10 @@ namespace UnityEngine.UI
     public partial class CanvasScaler : UIBehaviour
     {
         public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-        public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
 
         public ScaleMode uiScaleMode { get; set; }
         public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
         public float matchWidthOrHeight { get; set; }
-        public ScreenMatchMode screenMatchMode { get; set; }
         public float scaleFactor { get; set; } = 1f;
     }
 
