@@ -35,8 +35,6 @@ namespace TMPro
         public bool readOnly { get; set; }
         public bool isFocused { get; private set; }
         public int caretPosition { get; set; }
-        public float pointSize { get; set; } = 14f;
-        public TMP_FontAsset fontAsset { get; set; }
         public bool customCaretColor { get; set; }
         public Color caretColor { get; set; } = Color.white;
         /// <summary>Focusing the field selects its whole text, so the first typed character replaces it.</summary>

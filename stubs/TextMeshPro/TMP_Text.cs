@@ -20,7 +20,6 @@ namespace TMPro
     }
 
     public enum TextOverflowModes { Overflow, Ellipsis, Masking, Truncate, ScrollRect, Page, Linked }
-    public enum TextWrappingModes { NoWrap, Normal, PreserveWhitespace, PreserveWhitespaceNoWrap }
 
     /// <summary>Font asset (a named ScriptableObject with its material).</summary>
     public partial class TMP_FontAsset : ScriptableObject
@@ -37,12 +36,7 @@ namespace TMPro
         }
     }
 
-    public static partial class TMP_Settings
-    {
-        public static TMP_FontAsset defaultFontAsset { get; set; }
-    }
-
-    /// <summary>Text with style settings; preferred sizes are estimated from the visible characters and the font size.</summary>
+    /// <summary>Text with style settings.</summary>
     public partial class TMP_Text : MaskableGraphic
     {
         private string _text = "";
@@ -50,25 +44,15 @@ namespace TMPro
         public virtual string text { get { return _text; } set { _text = value ?? ""; } }
         public void SetText(string value) => text = value;
         public TMP_FontAsset font { get; set; }
-        public Material fontSharedMaterial { get; set; }
         public float fontSize { get; set; } = 36f;
-        public float fontSizeMin { get; set; } = 18f;
-        public float fontSizeMax { get; set; } = 72f;
-        public bool enableAutoSizing { get; set; }
         public FontStyles fontStyle { get; set; }
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
         public bool richText { get; set; } = true;
         public bool enableWordWrapping { get; set; } = true;
-        public TextWrappingModes textWrappingMode { get { return enableWordWrapping ? TextWrappingModes.Normal : TextWrappingModes.NoWrap; } set { enableWordWrapping = value != TextWrappingModes.NoWrap; } }
         public TextOverflowModes overflowMode { get; set; }
         public Vector4 margin { get; set; }
         public Color32 outlineColor { get; set; } = new Color32(0, 0, 0, 255);
         public float outlineWidth { get; set; }
-        public float characterSpacing { get; set; }
-        public float lineSpacing { get; set; }
-        public bool isRightToLeftText { get; set; }
-        public bool autoSizeTextContainer { get; set; }
-        public int maxVisibleCharacters { get; set; } = 99999;
 
         public float alpha
         {
@@ -79,21 +63,6 @@ namespace TMPro
         /// <summary>The text without rich-text tags (what is shown).</summary>
         public string GetParsedText() => richText ? Regex.Replace(_text, "<[^>]*>", "") : _text;
 
-        public float preferredWidth
-        {
-            get
-            {
-                float w = 0f;
-                foreach (string line in GetParsedText().Split('\n'))
-                {
-                    w = Math.Max(w, line.Length * fontSize * 0.5f);
-                }
-                return w + margin.x + margin.z;
-            }
-        }
-
-        public float preferredHeight => GetParsedText().Split('\n').Length * fontSize * 1.2f + margin.y + margin.w;
-        public Vector2 GetPreferredValues() => new Vector2(preferredWidth, preferredHeight);
         public void ForceMeshUpdate() { }
         public void ForceMeshUpdate(bool ignoreActiveState, bool forceTextReparsing = false) { }
     }
