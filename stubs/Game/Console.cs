@@ -1,5 +1,4 @@
 // Stand-in of the game's console: whether it is shown, and the cheat commands typed into it.
-using UnityEngine;
 
 /// <summary>The console. TryRunCommand runs one cheat line on the local player or the world.</summary>
 public partial class Console

@@ -1,5 +1,4 @@
 // Stand-in of the game's Localization: $tokens shown as "[token]", the selected language and bound-key names.
-using System.Collections.Generic;
 using System.Text;
 
 /// <summary>Has no word table: every "$token" shows as "[token]", as an unknown token does.</summary>

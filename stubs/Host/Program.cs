@@ -3,7 +3,6 @@
 // Start options: --dir FOLDER (working folder, default the current one), --server PORT (a
 // dedicated server on 127.0.0.1:PORT), --connect PORT (a client of the server on 127.0.0.1:PORT),
 // --no-plugin (loads no plug-in), --admin (with --server: every client that connects is admin).
-using System;
 using System.Collections.Concurrent;
 using System.Threading;
 

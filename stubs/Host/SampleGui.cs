@@ -1,12 +1,10 @@
 // Stand-in of the game's GUI scene for the host: the canvas with the HUD, inventory, map, messages, chat and
 // enemy HUD, plus the main camera, the environment, the world's keys, the DLCs, the raid events and the EventSystem.
 using System;
-using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Object = UnityEngine.Object;
 
 namespace Host
 {

@@ -1,6 +1,5 @@
 // Stand-in of Unity's Object (base of everything the engine owns), ScriptableObject, Resources and the attributes used on fields.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine

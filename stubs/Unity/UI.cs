@@ -1,6 +1,5 @@
 // Stand-in of UnityEngine.UI: Graphic, Image, Selectable, Button, Slider, Scrollbar, ScrollRect, RectMask2D, CanvasScaler, GraphicRaycaster.
 using System;
-using System.Linq;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
