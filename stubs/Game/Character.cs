@@ -88,8 +88,6 @@ public partial class Character : MonoBehaviour
         }
     }
 
-    public void Heal(float hp) => SetHealth(m_currentHealth + hp);
-
     /// <summary>Whether hits leave this character unharmed (a player in god mode).</summary>
     protected virtual bool IsImmune() => false;
 
@@ -178,6 +176,4 @@ public partial class Character : MonoBehaviour
             m_nview.GetZDO().Set(ZDOVars.s_tamed, tamed);
         }
     }
-
-    public string GetHoverName() => m_name;
 }

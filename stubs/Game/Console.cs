@@ -3,17 +3,9 @@
 /// <summary>The console. TryRunCommand runs one cheat line on the local player or the world.</summary>
 public partial class Console
 {
-    private static bool s_visible;
-
     public static Console instance { get; } = new Console();
 
-    public static bool IsVisible() => s_visible;
-
-    /// <summary>Host-facing: shows or hides the console.</summary>
-    public static void SetVisible(bool visible)
-    {
-        s_visible = visible;
-    }
+    public static bool IsVisible() => false;
 
     /// <summary>
     /// Host-facing: runs "nocost", "god", "ghost", "fly" (toggles on the local player),

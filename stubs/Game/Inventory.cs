@@ -5,7 +5,6 @@ using UnityEngine;
 
 public partial class Inventory
 {
-    private readonly Sprite m_bkg;
     private readonly int m_width;
     private readonly int m_height;
     private readonly List<ItemDrop.ItemData> m_inventory = new List<ItemDrop.ItemData>();
@@ -15,7 +14,6 @@ public partial class Inventory
 
     public Inventory(string name, Sprite bkg, int w, int h)
     {
-        m_bkg = bkg;
         m_width = w;
         m_height = h;
     }
@@ -178,12 +176,6 @@ public partial class Inventory
                 m_inventory.Remove(item);
             }
         }
-        Changed();
-    }
-
-    public void RemoveAll()
-    {
-        m_inventory.Clear();
         Changed();
     }
 

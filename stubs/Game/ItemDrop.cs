@@ -105,8 +105,6 @@ public partial class ItemDrop : MonoBehaviour
         return m_itemData.m_stack > 1 ? name + " x" + m_itemData.m_stack : name;
     }
 
-    public string GetHoverName() => m_itemData.m_shared.m_name;
-
     /// <summary>Drops an item into the world in front of a point; returns the new object.</summary>
     public static ItemDrop DropItem(ItemData item, int amount, Vector3 position, Quaternion rotation)
     {

@@ -1,15 +1,7 @@
 // Stand-in of the game's pause menu: only whether it is shown.
 
-/// <summary>Shown or not; the host sets it.</summary>
+/// <summary>Never shown here.</summary>
 public partial class Menu
 {
-    private static bool s_visible;
-
-    public static bool IsVisible() => s_visible;
-
-    /// <summary>Host-facing: shows or hides it.</summary>
-    public static void SetVisible(bool visible)
-    {
-        s_visible = visible;
-    }
+    public static bool IsVisible() => false;
 }

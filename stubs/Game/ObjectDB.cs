@@ -67,31 +67,4 @@ public partial class ObjectDB : MonoBehaviour
         }
         return null;
     }
-
-    /// <summary>The enabled recipe that makes this item (matched by the item's shared name).</summary>
-    public Recipe GetRecipe(ItemDrop.ItemData item)
-    {
-        foreach (Recipe recipe in m_recipes)
-        {
-            if (recipe != null && recipe.m_enabled && recipe.m_item != null
-                && recipe.m_item.m_itemData.m_shared.m_name == item.m_shared.m_name)
-            {
-                return recipe;
-            }
-        }
-        return null;
-    }
-
-    /// <summary>The recipe that makes the item prefab of that name.</summary>
-    public Recipe GetRecipe(string itemPrefabName)
-    {
-        foreach (Recipe recipe in m_recipes)
-        {
-            if (recipe != null && recipe.m_item != null && recipe.m_item.name == itemPrefabName)
-            {
-                return recipe;
-            }
-        }
-        return null;
-    }
 }

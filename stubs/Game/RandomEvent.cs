@@ -6,7 +6,6 @@ using UnityEngine;
 public partial class RandomEvent
 {
     public string m_name = string.Empty;
-    public bool m_enabled = true;
     public float m_duration = 60f;
     public string m_startMessage = string.Empty;
     public string m_endMessage = string.Empty;

@@ -29,12 +29,10 @@ public partial class Skills
         Ride,
     }
 
-    private readonly Player m_player;
     private readonly Dictionary<SkillType, float> m_levels = new Dictionary<SkillType, float>();
 
     public Skills(Player player)
     {
-        m_player = player;
     }
 
     /// <summary>Every skill but None.</summary>

@@ -60,13 +60,7 @@ public partial class ZInput
 
     public static bool GetKeyDown(KeyCode key, bool logWarning = true) => Input.GetKeyDown(key);
 
-    public static bool GetKeyUp(KeyCode key, bool logWarning = true) => Input.GetKeyUp(key);
-
     public static bool GetMouseButtonDown(int button) => Input.GetMouseButtonDown(button);
-
-    public static bool GetMouseButton(int button) => Input.GetMouseButton(button);
-
-    public static bool GetMouseButtonUp(int button) => Input.GetMouseButtonUp(button);
 
     /// <summary>Host-facing: presses (down) or releases a game button through the key or mouse button bound to it; false for an unknown name.</summary>
     public static bool SetButton(string name, bool down)

@@ -78,7 +78,6 @@ public partial class ZNetView : MonoBehaviour
 
     public void Register(string name, Action<long> f) => m_functions[name.GetStableHashCode()] = f;
     public void Register<T>(string name, Action<long, T> f) => m_functions[name.GetStableHashCode()] = f;
-    public void Register<T, U>(string name, Action<long, T, U> f) => m_functions[name.GetStableHashCode()] = f;
 
     /// <summary>Runs the named RPC of this object with the local peer as sender (every target is local here).</summary>
     public void InvokeRPC(long targetID, string method, params object[] parameters)
@@ -91,10 +90,5 @@ public partial class ZNetView : MonoBehaviour
         args[0] = ZDO.s_localOwner;
         Array.Copy(parameters, 0, args, 1, parameters.Length);
         f.DynamicInvoke(args);
-    }
-
-    public void InvokeRPC(string method, params object[] parameters)
-    {
-        InvokeRPC(Everybody, method, parameters);
     }
 }

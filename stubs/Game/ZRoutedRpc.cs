@@ -31,23 +31,6 @@ public partial class ZRoutedRpc
         m_functions[name] = (sender, args) => f(sender, Arg<T>(args, 0));
     }
 
-    public void Register<T, U>(string name, Action<long, T, U> f)
-    {
-        m_functions[name] = (sender, args) => f(sender, Arg<T>(args, 0), Arg<U>(args, 1));
-    }
-
-    public void Register<T, U, V>(string name, Action<long, T, U, V> f)
-    {
-        m_functions[name] = (sender, args) => f(sender, Arg<T>(args, 0), Arg<U>(args, 1), Arg<V>(args, 2));
-    }
-
-    public void Register<T, U, V, W>(string name, RpcMethod<T, U, V, W> f)
-    {
-        m_functions[name] = (sender, args) => f(sender, Arg<T>(args, 0), Arg<U>(args, 1), Arg<V>(args, 2), Arg<W>(args, 3));
-    }
-
-    public delegate void RpcMethod<T, U, V, W>(long sender, T p0, U p1, V p2, W p3);
-
     /// <summary>The server's uid: this process's own uid on the server, the server peer's on a client (0 before joining).</summary>
     public long GetServerPeerID()
     {

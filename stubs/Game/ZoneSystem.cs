@@ -31,16 +31,12 @@ public partial class ZoneSystem : MonoBehaviour
 
     public bool GetGlobalKey(string name) => name != null && m_globalKeys.Contains(name.ToLowerInvariant());
 
-    public void SetGlobalKey(GlobalKeys key) => SetGlobalKey(key.ToString());
-
     public void SetGlobalKey(string name)
     {
         if (string.IsNullOrEmpty(name)) return;
         m_globalKeys.Add(name.ToLowerInvariant());
         Changed(RpcSet, name);
     }
-
-    public void RemoveGlobalKey(GlobalKeys key) => RemoveGlobalKey(key.ToString());
 
     public void RemoveGlobalKey(string name)
     {

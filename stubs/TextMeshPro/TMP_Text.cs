@@ -21,19 +21,9 @@ namespace TMPro
 
     public enum TextOverflowModes { Overflow, Ellipsis, Masking, Truncate, ScrollRect, Page, Linked }
 
-    /// <summary>Font asset (a named ScriptableObject with its material).</summary>
+    /// <summary>Font asset (a named ScriptableObject).</summary>
     public partial class TMP_FontAsset : ScriptableObject
     {
-        public Material material { get; set; }
-
-        /// <summary>Stand-in only: a font asset with a name (the host makes the game's fonts with it).</summary>
-        public static TMP_FontAsset Create(string name)
-        {
-            TMP_FontAsset f = CreateInstance<TMP_FontAsset>();
-            f.name = name;
-            f.material = new Material(Shader.Find("TextMeshPro/Distance Field")) { name = name + " Material" };
-            return f;
-        }
     }
 
     /// <summary>Text with style settings.</summary>
@@ -42,7 +32,6 @@ namespace TMPro
         private string _text = "";
 
         public virtual string text { get { return _text; } set { _text = value ?? ""; } }
-        public void SetText(string value) => text = value;
         public TMP_FontAsset font { get; set; }
         public float fontSize { get; set; } = 36f;
         public FontStyles fontStyle { get; set; }
@@ -62,9 +51,6 @@ namespace TMPro
 
         /// <summary>The text without rich-text tags (what is shown).</summary>
         public string GetParsedText() => richText ? Regex.Replace(_text, "<[^>]*>", "") : _text;
-
-        public void ForceMeshUpdate() { }
-        public void ForceMeshUpdate(bool ignoreActiveState, bool forceTextReparsing = false) { }
     }
 
     public partial class TextMeshProUGUI : TMP_Text { }
