@@ -12,12 +12,9 @@ namespace UnityEngine
         public GameObject gameObject => _gameObject;
         public Transform transform => _gameObject?.transform;
         public override string name { get { return _gameObject != null ? _gameObject.name : base.name; } set { if (_gameObject != null) { _gameObject.name = value; } else { base.name = value; } } }
-        public string tag { get { return _gameObject.tag; } set { _gameObject.tag = value; } }
         public bool CompareTag(string t) => _gameObject.CompareTag(t);
 
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => _gameObject.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => _gameObject.TryGetComponent(out component);
         public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => _gameObject.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => _gameObject.GetComponentInChildren<T>(includeInactive);
@@ -26,7 +23,6 @@ namespace UnityEngine
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => _gameObject.GetComponentsInChildren(includeInactive, results);
         public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>();
         public T GetComponentInParent<T>(bool includeInactive) => _gameObject.GetComponentInParent<T>(includeInactive);
-        public T[] GetComponentsInParent<T>() => _gameObject.GetComponentsInParent<T>();
         public T[] GetComponentsInParent<T>(bool includeInactive) => _gameObject.GetComponentsInParent<T>(includeInactive);
     }
 
@@ -61,9 +57,6 @@ namespace UnityEngine
     public partial class MonoBehaviour : Behaviour
     {
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
-        public void StopCoroutine(Coroutine routine) => Engine.StopCoroutine(routine);
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public partial class YieldInstruction { }
@@ -73,7 +66,6 @@ namespace UnityEngine
         internal MonoBehaviour _owner;
         internal readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
         internal float _resumeTime;
-        internal bool _realtime;
         internal Coroutine _waitFor;
         internal bool _done;
     }
@@ -83,12 +75,4 @@ namespace UnityEngine
         internal float _seconds;
         public WaitForSeconds(float seconds) { _seconds = seconds; }
     }
-
-    public partial class WaitForSecondsRealtime : YieldInstruction
-    {
-        internal float _seconds;
-        public WaitForSecondsRealtime(float time) { _seconds = time; }
-    }
-
-    public sealed partial class WaitForEndOfFrame : YieldInstruction { }
 }

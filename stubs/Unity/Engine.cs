@@ -1,4 +1,4 @@
-// Stand-in of Unity's player loop (UnityEngine.Engine is stand-in only: the host drives frames), with Time, Screen, Debug, Application and Cursor.
+// Stand-in of Unity's player loop (UnityEngine.Engine is stand-in only: the host drives frames), with Time, Screen, Debug and Application.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -362,15 +362,6 @@ namespace UnityEngine
             return co;
         }
 
-        internal static void StopCoroutine(Coroutine co)
-        {
-            if (co != null)
-            {
-                co._done = true;
-                _coroutines.Remove(co);
-            }
-        }
-
         private static void RunCoroutines()
         {
             foreach (Coroutine co in _coroutines.ToList())
@@ -384,8 +375,7 @@ namespace UnityEngine
                 {
                     continue;
                 }
-                float now = co._realtime ? Time.unscaledTime : Time.time;
-                if (now < co._resumeTime)
+                if (Time.time < co._resumeTime)
                 {
                     continue;
                 }
@@ -427,12 +417,6 @@ namespace UnityEngine
                 if (y is WaitForSeconds w)
                 {
                     co._resumeTime = Time.time + w._seconds;
-                    co._realtime = false;
-                }
-                else if (y is WaitForSecondsRealtime wr)
-                {
-                    co._resumeTime = Time.unscaledTime + wr._seconds;
-                    co._realtime = true;
                 }
                 else if (y is Coroutine other)
                 {
@@ -482,8 +466,6 @@ namespace UnityEngine
     /// <summary>Log calls go to Application.logMessageReceived, or to the console when nobody listens.</summary>
     public static partial class Debug
     {
-        public static void Log(object message) => Write(message, LogType.Log);
-        public static void LogWarning(object message) => Write(message, LogType.Warning);
         public static void LogError(object message) => Write(message, LogType.Error);
         public static void LogException(Exception e) => Write(e, LogType.Exception);
 
@@ -509,14 +491,5 @@ namespace UnityEngine
         public static event LogCallback logMessageReceived;
         internal static bool HasLogListener => logMessageReceived != null;
         internal static void RaiseLog(string c, string s, LogType t) => logMessageReceived?.Invoke(c, s, t);
-
-        public static bool isPlaying => true;
-        public static string version => "stand-in";
-        public static void Quit() => Engine.Quit();
-    }
-
-    public static partial class Cursor
-    {
-        public static bool visible { get; set; } = true;
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in of UnityEngine.EventSystems: EventSystem (selection, pointer test, and host-facing Click/Hover/Drag),
-// event data, handler interfaces, UIBehaviour and BaseRaycaster.
+// Stand-in of UnityEngine.EventSystems: EventSystem (selection and host-facing Click/Hover/Drag),
+// event data, handler interfaces and UIBehaviour.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.UI;
@@ -26,16 +26,11 @@ namespace UnityEngine.EventSystems
         public virtual bool IsActive() => isActiveAndEnabled;
     }
 
-    public abstract partial class BaseRaycaster : UIBehaviour { }
-
     public partial class BaseEventData
     {
         public BaseEventData(EventSystem eventSystem) { currentInputModule = null; }
 
         public object currentInputModule { get; private set; }
-        public bool used { get; private set; }
-        public void Use() { used = true; }
-        public void Reset() { used = false; }
     }
 
     public partial struct RaycastResult
@@ -59,7 +54,6 @@ namespace UnityEngine.EventSystems
         public Vector2 scrollDelta { get; set; }
         public bool dragging { get; set; }
         public bool eligibleForClick { get; set; }
-        public int pointerId { get; set; } = -1;
         public Camera pressEventCamera { get; set; }
         public GameObject pointerEnter { get; set; }
         public GameObject pointerPress { get; set; }
@@ -113,59 +107,6 @@ namespace UnityEngine.EventSystems
                 Send<ISelectHandler>(selected, h => h.OnSelect(pointer));
             }
             alreadySelecting = false;
-        }
-
-        public bool IsPointerOverGameObject() => RaycastAll(Input.mousePosition).Count > 0;
-        public bool IsPointerOverGameObject(int pointerId) => IsPointerOverGameObject();
-
-        /// <summary>Stand-in only: raycast-target UI objects under a screen point, topmost first.</summary>
-        public List<GameObject> RaycastAll(Vector2 screenPosition)
-        {
-            List<(int order, int index, GameObject go)> hits = new List<(int, int, GameObject)>();
-            int index = 0;
-            foreach (Canvas canvas in Object.FindObjectsOfType<Canvas>().Where(c => c.enabled && c.isRootCanvas))
-            {
-                foreach (Graphic g in canvas.GetComponentsInChildren<Graphic>())
-                {
-                    index++;
-                    if (g.enabled && g.raycastTarget && BlocksRaycasts(g.transform) && g.rectTransform.ScreenRect().Contains(screenPosition) && !Clipped(g.transform, screenPosition))
-                    {
-                        hits.Add((canvas.sortingOrder, index, g.gameObject));
-                    }
-                }
-            }
-            return hits.OrderByDescending(h => h.order).ThenByDescending(h => h.index).Select(h => h.go).ToList();
-        }
-
-        private static bool BlocksRaycasts(Transform t)
-        {
-            for (; t != null; t = t.parent)
-            {
-                foreach (CanvasGroup g in t.GetComponents<CanvasGroup>())
-                {
-                    if (g.enabled && !g.blocksRaycasts)
-                    {
-                        return false;
-                    }
-                    if (g.enabled && g.ignoreParentGroups)
-                    {
-                        return true;
-                    }
-                }
-            }
-            return true;
-        }
-
-        private static bool Clipped(Transform t, Vector2 p)
-        {
-            for (Transform m = t.parent; m != null; m = m.parent)
-            {
-                if ((m.GetComponent<RectMask2D>() is RectMask2D r && r.enabled || m.GetComponent<Mask>() is Mask k && k.enabled) && !((RectTransform)m).ScreenRect().Contains(p))
-                {
-                    return true;
-                }
-            }
-            return false;
         }
 
         /// <summary>Nearest object at or above go (active in hierarchy) that has an enabled handler of type T.</summary>

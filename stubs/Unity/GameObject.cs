@@ -31,7 +31,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)_components[0];
-        public GameObject gameObject => this;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
         public bool CompareTag(string t) => tag == t;
@@ -114,9 +113,7 @@ namespace UnityEngine
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type type) => _components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c._destroyed);
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => _components.Where(c => c is T && !c._destroyed).Cast<T>().ToArray();
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
@@ -139,7 +136,6 @@ namespace UnityEngine
 
         public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive) => GetComponentsInParent<T>(includeInactive).FirstOrDefault();
-        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
 
         public T[] GetComponentsInParent<T>(bool includeInactive)
         {
@@ -152,34 +148,6 @@ namespace UnityEngine
                 }
             }
             return r.ToArray();
-        }
-
-        /// <summary>Active GameObject by name, or by a path "a/b/c" from a root.</summary>
-        public static GameObject Find(string name)
-        {
-            foreach (GameObject go in Engine.AllObjects)
-            {
-                if (!go.activeInHierarchy)
-                {
-                    continue;
-                }
-                if (name.Contains("/"))
-                {
-                    if (go.transform.parent == null && name.StartsWith(go.name + "/"))
-                    {
-                        Transform t = go.transform.Find(name.Substring(go.name.Length + 1));
-                        if (t != null && t.gameObject.activeInHierarchy)
-                        {
-                            return t.gameObject;
-                        }
-                    }
-                }
-                else if (go.name == name)
-                {
-                    return go;
-                }
-            }
-            return null;
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in of Unity's Object (base of everything the engine owns), ScriptableObject, Resources and the attributes used on fields.
+// Stand-in of Unity's Object (base of everything the engine owns), ScriptableObject, Resources and the RequireComponent attribute.
 using System;
 using System.Linq;
 
@@ -33,7 +33,6 @@ namespace UnityEngine
         }
 
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => !IsNull(o);
 
         public override bool Equals(object other) => other is Object o ? this == o : other == null && IsNull(this);
         public override int GetHashCode() => _id;
@@ -43,23 +42,15 @@ namespace UnityEngine
         public static void Destroy(Object obj) => Destroy(obj, 0f);
         public static void Destroy(Object obj, float t) { if (!IsNull(obj)) { Engine.DestroyLater(obj, t); } }
         public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) { Engine.DestroyNow(obj); } }
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => DestroyImmediate(obj);
         public static void DontDestroyOnLoad(Object target) { if (!IsNull(target)) { target._dontDestroyOnLoad = true; } }
 
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, false, null, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, false, null, null);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Cloner.Clone(original, parent, worldPositionStays, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Cloner.Clone(original, null, false, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, false, position, rotation);
-        public static Object Instantiate(Object original) => Cloner.Clone(original, null, false, null, null);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Cloner.Clone(original, null, false, position, rotation);
 
-        /// <summary>First live component (or GameObject) of type T on an active GameObject.</summary>
-        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => FindObjectsOfType<T>(includeInactive).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => Engine.SceneObjects(typeof(T), includeInactive).Cast<T>().ToArray();
-        public static Object[] FindObjectsOfType(Type type) => Engine.SceneObjects(type, false).ToArray();
     }
 
     /// <summary>Data object not attached to a GameObject; CreateInstance calls Awake and OnEnable.</summary>
@@ -80,16 +71,6 @@ namespace UnityEngine
     {
         /// <summary>Every live object of the type (assets, prefabs and scene objects, active or not).</summary>
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => Engine.LiveObjects().OfType<T>().ToArray();
-        public static Object[] FindObjectsOfTypeAll(Type type) => Engine.LiveObjects().Where(type.IsInstanceOfType).ToArray();
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed partial class SerializeField : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed partial class HeaderAttribute : Attribute
-    {
-        public HeaderAttribute(string header) { }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -98,7 +79,4 @@ namespace UnityEngine
         public RequireComponent(Type type) { m_Type0 = type; }
         public Type m_Type0;
     }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed partial class DisallowMultipleComponent : Attribute { }
 }

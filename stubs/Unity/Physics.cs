@@ -1,4 +1,4 @@
-// Stand-in of Unity's physics queries: colliders with world bounds, Rigidbody, Physics.Raycast/RaycastAll/OverlapSphere, RaycastHit and LayerMask.
+// Stand-in of Unity's physics queries: colliders with world bounds, Rigidbody, Physics.Raycast/RaycastAll, RaycastHit and LayerMask.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,7 +9,6 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
 
         /// <summary>World-space axis-aligned bounds; a plain collider is a point at its position.</summary>
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
@@ -25,8 +24,6 @@ namespace UnityEngine
             }
             return b;
         }
-
-        public Vector3 ClosestPoint(Vector3 p) => bounds.ClosestPoint(p);
     }
 
     public partial class BoxCollider : Collider
@@ -34,21 +31,6 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
         public override Bounds bounds => WorldBox(center, size);
-    }
-
-    public partial class SphereCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public override Bounds bounds => WorldBox(center, Vector3.one * radius * 2f);
-    }
-
-    public partial class CapsuleCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
-        public override Bounds bounds => WorldBox(center, new Vector3(radius * 2f, Math.Max(height, radius * 2f), radius * 2f));
     }
 
     public partial class MeshCollider : Collider
@@ -60,8 +42,6 @@ namespace UnityEngine
 
     public partial class Rigidbody : Component
     {
-        public Vector3 position { get { return transform.position; } set { transform.position = value; } }
-        public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
     }
 
     public partial struct RaycastHit
@@ -70,8 +50,6 @@ namespace UnityEngine
         public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
         public float distance { get; set; }
-        public Transform transform => collider?.transform;
-        public Rigidbody rigidbody => collider?.attachedRigidbody;
     }
 
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
@@ -80,14 +58,6 @@ namespace UnityEngine
     public static partial class Physics
     {
         public const int DefaultRaycastLayers = ~4;
-        public const int AllLayers = -1;
-
-        public static bool Raycast(Vector3 origin, Vector3 direction) => Raycast(origin, direction, out _, float.PositiveInfinity, DefaultRaycastLayers);
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) => Raycast(origin, direction, out _, maxDistance, DefaultRaycastLayers);
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) => Raycast(origin, direction, out _, maxDistance, layerMask);
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) => Raycast(origin, direction, out hitInfo, float.PositiveInfinity, DefaultRaycastLayers);
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) => Raycast(origin, direction, out hitInfo, maxDistance, DefaultRaycastLayers);
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) => Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
 
         /// <summary>Nearest hit along the ray.</summary>
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction query = QueryTriggerInteraction.UseGlobal)
@@ -96,8 +66,6 @@ namespace UnityEngine
             hitInfo = hits.FirstOrDefault();
             return hits.Length > 0;
         }
-
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask) => RaycastAll(ray.origin, ray.direction, maxDistance, layerMask);
 
         /// <summary>Every hit along the ray, nearest first.</summary>
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction query = QueryTriggerInteraction.UseGlobal)
@@ -115,11 +83,6 @@ namespace UnityEngine
             }
             return hits.OrderBy(h => h.distance).ToArray();
         }
-
-        public static Collider[] OverlapSphere(Vector3 position, float radius) => OverlapSphere(position, radius, AllLayers);
-
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask, QueryTriggerInteraction query = QueryTriggerInteraction.UseGlobal)
-            => Colliders(layerMask, query).Where(c => (c.bounds.ClosestPoint(position) - position).sqrMagnitude <= radius * radius).ToArray();
 
         private static IEnumerable<Collider> Colliders(int layerMask, QueryTriggerInteraction query)
             => Object.FindObjectsOfType<Collider>().Where(c => c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && !(c.isTrigger && query == QueryTriggerInteraction.Ignore));
@@ -152,11 +115,6 @@ namespace UnityEngine
                 "character_ghost", "hitbox", "character_noenv", "vehicle", "viewblock", "smoke", "effect", "pathblocker" };
             Array.Copy(known, _names, known.Length);
         }
-
-        public int value { get; set; }
-
-        public static implicit operator int(LayerMask m) => m.value;
-        public static implicit operator LayerMask(int v) => new LayerMask { value = v };
 
         public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? _names[layer] ?? "" : "";
         public static int NameToLayer(string name) => string.IsNullOrEmpty(name) ? -1 : Array.IndexOf(_names, name);

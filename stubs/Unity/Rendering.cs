@@ -39,29 +39,23 @@ namespace UnityEngine
 
         public Shader shader { get; set; }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 
         public bool HasProperty(string name) => _properties.ContainsKey(name);
         public void SetFloat(string name, float value) => _properties[name] = value;
         public float GetFloat(string name) => _properties.TryGetValue(name, out object v) && v is float f ? f : 0f;
-        public int GetInt(string name) => (int)GetFloat(name);
         public void SetColor(string name, Color value) => _properties[name] = value;
         public Color GetColor(string name) => _properties.TryGetValue(name, out object v) && v is Color c ? c : Color.clear;
-        public void SetTexture(string name, Texture value) => _properties[name] = value;
-        public Texture GetTexture(string name) => _properties.TryGetValue(name, out object v) ? v as Texture : null;
     }
 
     public partial class Mesh : Object
     {
         public Bounds bounds { get; set; } = new Bounds(Vector3.zero, Vector3.one);
         public bool isReadable { get; set; } = true;
-        public void RecalculateBounds() { }
     }
 
     public partial class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-        public Mesh mesh { get { return sharedMesh; } set { sharedMesh = value; } }
     }
 
     /// <summary>Base of renderers: enabled flag and materials; bounds come from the mesh (or a unit box) at the transform.</summary>
@@ -70,32 +64,8 @@ namespace UnityEngine
         private Material[] _materials = new Material[0];
 
         public bool enabled { get; set; } = true;
-        public int sortingOrder { get; set; }
         public Material sharedMaterial { get { return _materials.Length > 0 ? _materials[0] : null; } set { _materials = new[] { value }; } }
         public Material[] sharedMaterials { get { return (Material[])_materials.Clone(); } set { _materials = value != null ? (Material[])value.Clone() : new Material[0]; } }
-
-        /// <summary>Per-renderer copies of the shared materials, made on first use as the engine does.</summary>
-        public Material material
-        {
-            get { return materials.FirstOrDefault(); }
-            set { sharedMaterial = value; }
-        }
-
-        public Material[] materials
-        {
-            get
-            {
-                if (!_instanced)
-                {
-                    _materials = _materials.Select(m => m == null ? null : new Material(m) { name = m.name + " (Instance)" }).ToArray();
-                    _instanced = true;
-                }
-                return (Material[])_materials.Clone();
-            }
-            set { sharedMaterials = value; _instanced = true; }
-        }
-
-        [NonSerialized] private bool _instanced;
 
         public Bounds bounds
         {
@@ -126,16 +96,10 @@ namespace UnityEngine
 
     public partial class LineRenderer : Renderer
     {
-        private Vector3[] _positions = new Vector3[0];
-
-        public void SetPosition(int index, Vector3 p) { _positions[index] = p; }
-        public Vector3 GetPosition(int index) => _positions[index];
     }
 
     public partial class TrailRenderer : Renderer
     {
-        public float time { get; set; } = 5f;
-        public void Clear() { }
     }
 
     public partial class ParticleSystemRenderer : Renderer { }
@@ -156,10 +120,7 @@ namespace UnityEngine
         public int particleCount { get; private set; }
         public ShapeModule shape => new ShapeModule(this);
 
-        public void Play() => Play(true);
         public void Play(bool withChildren) { isPlaying = true; ForChildren(withChildren, p => p.Play(false)); }
-        public void Stop() => Stop(true, ParticleSystemStopBehavior.StopEmitting);
-        public void Stop(bool withChildren) => Stop(withChildren, ParticleSystemStopBehavior.StopEmitting);
 
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
         {
@@ -170,8 +131,6 @@ namespace UnityEngine
             }
             ForChildren(withChildren, p => p.Stop(false, stopBehavior));
         }
-
-        public void Clear() { particleCount = 0; }
 
         private void ForChildren(bool withChildren, Action<ParticleSystem> action)
         {
@@ -199,27 +158,13 @@ namespace UnityEngine
         }
     }
 
-    public enum LightType { Spot, Directional, Point }
-
     public partial class Light : Behaviour
     {
-        public Color color { get; set; } = Color.white;
-        public float intensity { get; set; } = 1f;
-        public float range { get; set; } = 10f;
-        public LightType type { get; set; } = LightType.Point;
     }
 
     public partial struct LOD
     {
-        public LOD(float screenRelativeTransitionHeight, Renderer[] renderers)
-        {
-            this.screenRelativeTransitionHeight = screenRelativeTransitionHeight;
-            this.renderers = renderers;
-            fadeTransitionWidth = 0f;
-        }
-
         public float screenRelativeTransitionHeight;
-        public float fadeTransitionWidth;
         public Renderer[] renderers;
     }
 
@@ -230,7 +175,6 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public LOD[] GetLODs() => (LOD[])_lods.Clone();
         public void SetLODs(LOD[] lods) { _lods = lods != null ? (LOD[])lods.Clone() : new LOD[0]; }
-        public void RecalculateBounds() { }
     }
 
     /// <summary>Camera; Camera.main is the first enabled camera on an active object tagged "MainCamera".</summary>
@@ -246,7 +190,6 @@ namespace UnityEngine
     {
         public RenderMode renderMode { get; set; }
         public int sortingOrder { get; set; }
-        public float scaleFactor { get; set; } = 1f;
         public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>(true) == null;
         public Canvas rootCanvas => GetComponentsInParent<Canvas>(true).LastOrDefault() ?? this;
     }
@@ -258,6 +201,4 @@ namespace UnityEngine
         public bool blocksRaycasts { get; set; } = true;
         public bool ignoreParentGroups { get; set; }
     }
-
-    public partial class CanvasRenderer : Component { }
 }

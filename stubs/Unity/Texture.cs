@@ -46,7 +46,6 @@ namespace UnityEngine
     public partial class Texture2D : Texture
     {
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) { Allocate(width, height); format = textureFormat; }
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height, textureFormat, mipChain) { }
 
         public TextureFormat format { get; private set; }
         public bool isReadable { get; private set; } = true;
@@ -61,17 +60,6 @@ namespace UnityEngine
 
         public Color[] GetPixels() { CheckReadable(); return (Color[])_pixels.Clone(); }
 
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-        {
-            CheckReadable();
-            Color[] r = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++)
-            {
-                Array.Copy(_pixels, (y + j) * width + x, r, j * blockWidth, blockWidth);
-            }
-            return r;
-        }
-
         public Color GetPixel(int x, int y) { CheckReadable(); return _pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
 
         public void SetPixels(Color[] colors)
@@ -84,17 +72,6 @@ namespace UnityEngine
             Array.Copy(colors, _pixels, colors.Length);
         }
 
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            CheckReadable();
-            for (int j = 0; j < blockHeight; j++)
-            {
-                Array.Copy(colors, j * blockWidth, _pixels, (y + j) * width + x, blockWidth);
-            }
-        }
-
-        public void Apply() => Apply(true, false);
-        public void Apply(bool updateMipmaps) => Apply(updateMipmaps, false);
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { CheckReadable(); if (makeNoLongerReadable) { isReadable = false; } }
 
         /// <summary>Copies a block of RenderTexture.active into this texture at (destX, destY).</summary>
@@ -124,7 +101,6 @@ namespace UnityEngine
     public partial class RenderTexture : Texture
     {
         public RenderTexture(int width, int height, int depth) { Allocate(width, height); this.depth = depth; }
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { }
 
         public int depth { get; set; }
         public static RenderTexture active { get; set; }
@@ -139,8 +115,6 @@ namespace UnityEngine
                 Object.DestroyImmediate(temp);
             }
         }
-
-        public bool Create() => true;
     }
 
     public static partial class Graphics
@@ -175,7 +149,6 @@ namespace UnityEngine
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
         public Vector4 border { get; private set; }
-        public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f));
 
         /// <summary>pivot is normalised (0..1) as the caller passes it; Sprite.pivot gives it in pixels as the engine does.</summary>
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f, uint extrude = 0, SpriteMeshType meshType = SpriteMeshType.Tight, Vector4 border = default)

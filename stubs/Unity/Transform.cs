@@ -36,16 +36,9 @@ namespace UnityEngine
             set { _localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value; }
         }
 
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
         public Vector3 lossyScale => _parent == null ? _localScale : Vector3.Scale(_parent.lossyScale, _localScale);
         public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
         public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
-
-        public void Rotate(Vector3 euler) { _localRotation = _localRotation * Quaternion.Euler(euler); }
-        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
-        public void LookAt(Vector3 worldPosition) { rotation = Quaternion.LookRotation(worldPosition - position); }
-        public void LookAt(Transform target) => LookAt(target.position);
 
         public Vector3 TransformPoint(Vector3 p)
         {
@@ -61,8 +54,6 @@ namespace UnityEngine
         }
 
         private static float Div(float a, float b) => b == 0f ? 0f : a / b;
-
-        public void SetParent(Transform p) => SetParent(p, true);
 
         /// <summary>Moves under p (null: to the root) as the last child; worldPositionStays keeps the world position, rotation and scale.</summary>
         public void SetParent(Transform p, bool worldPositionStays)
@@ -260,8 +251,5 @@ namespace UnityEngine
             localPoint = rect.InverseTransformPoint(new Vector3(screenPoint.x, screenPoint.y, rect.position.z));
             return true;
         }
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => rect.ScreenRect().Contains(screenPoint);
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam) => RectangleContainsScreenPoint(rect, screenPoint);
     }
 }

@@ -1,11 +1,11 @@
-// Stand-in of UnityEngine.UI: Graphic, Image, Selectable, Button, Slider, Scrollbar, ScrollRect, RectMask2D, CanvasScaler, GraphicRaycaster.
+// Stand-in of UnityEngine.UI: Graphic, Image, Selectable, Button, Slider, Scrollbar, ScrollRect, RectMask2D, CanvasScaler.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    /// <summary>Something drawn on a canvas; raycastTarget makes it catch the pointer.</summary>
+    /// <summary>Something drawn on a canvas.</summary>
     [RequireComponent(typeof(RectTransform))]
     public abstract partial class Graphic : UIBehaviour
     {
@@ -13,8 +13,6 @@ namespace UnityEngine.UI
         public bool raycastTarget { get; set; } = true;
         public virtual Material material { get; set; }
         public RectTransform rectTransform => (RectTransform)transform;
-        public Canvas canvas => GetComponentInParent<Canvas>(true);
-        public virtual void SetNativeSize() { }
     }
 
     public abstract partial class MaskableGraphic : Graphic
@@ -26,25 +24,9 @@ namespace UnityEngine.UI
         public enum Type { Simple, Sliced, Tiled, Filled }
 
         public Sprite sprite { get; set; }
-        public Sprite overrideSprite { get { return _override ?? sprite; } set { _override = value; } }
-        private Sprite _override;
         public Type type { get; set; }
         public bool preserveAspect { get; set; }
         public float pixelsPerUnitMultiplier { get; set; } = 1f;
-        public Texture mainTexture => overrideSprite?.texture;
-
-        public override void SetNativeSize()
-        {
-            if (overrideSprite != null)
-            {
-                rectTransform.sizeDelta = overrideSprite.rect.size;
-            }
-        }
-    }
-
-    public partial class RawImage : MaskableGraphic
-    {
-        public Texture texture { get; set; }
     }
 
     public partial struct ColorBlock
@@ -88,7 +70,6 @@ namespace UnityEngine.UI
         public Navigation navigation { get; set; } = Navigation.defaultNavigation;
         public Graphic targetGraphic { get; set; }
         public Transition transition { get; set; } = Transition.ColorTint;
-        public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
 
         public virtual bool IsInteractable()
         {
@@ -111,14 +92,6 @@ namespace UnityEngine.UI
                 }
             }
             return true;
-        }
-
-        public virtual void Select()
-        {
-            if (EventSystem.current != null)
-            {
-                EventSystem.current.SetSelectedGameObject(gameObject);
-            }
         }
     }
 
@@ -190,8 +163,6 @@ namespace UnityEngine.UI
         public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
         public Direction direction { get; set; }
         public RectTransform handleRect { get; set; }
-        public float size { get { return _size; } set { _size = Mathf.Clamp01(value); } }
-        private float _size = 0.2f;
         public int numberOfSteps { get; set; }
         public float value { get { return _value; } set { Set(value, true); } }
         public void SetValueWithoutNotify(float input) => Set(input, false);
@@ -314,17 +285,10 @@ namespace UnityEngine.UI
         }
     }
 
-    /// <summary>Clips children to its rect (the pointer test skips what lies outside).</summary>
+    /// <summary>Clips children to its rect.</summary>
     [RequireComponent(typeof(RectTransform))]
     public partial class RectMask2D : UIBehaviour
     {
-        public RectTransform rectTransform => (RectTransform)transform;
-    }
-
-    [RequireComponent(typeof(RectTransform))]
-    public partial class Mask : UIBehaviour
-    {
-        public RectTransform rectTransform => (RectTransform)transform;
     }
 
     [RequireComponent(typeof(Canvas))]
@@ -335,11 +299,5 @@ namespace UnityEngine.UI
         public ScaleMode uiScaleMode { get; set; }
         public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
         public float matchWidthOrHeight { get; set; }
-        public float scaleFactor { get; set; } = 1f;
-    }
-
-    [RequireComponent(typeof(Canvas))]
-    public partial class GraphicRaycaster : BaseRaycaster
-    {
     }
 }
