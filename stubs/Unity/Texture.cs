@@ -60,8 +60,6 @@ namespace UnityEngine
 
         public Color[] GetPixels() { CheckReadable(); return (Color[])_pixels.Clone(); }
 
-        public Color GetPixel(int x, int y) { CheckReadable(); return _pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
-
         public void SetPixels(Color[] colors)
         {
             CheckReadable();
