@@ -38,7 +38,7 @@ public partial class InventoryGui : MonoBehaviour
 
     public static bool IsVisible() => instance != null && instance.m_visible;
 
-    /// <summary>Shows the inventory, with a container beside it when one is given.</summary>
+    /// <summary>Shows the inventory; the container is not shown here.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Show(Container container, int activeGroup = 1)
     {
