@@ -1411,7 +1411,7 @@ namespace ValheimCreativeMenu
         /// <summary>
         /// Up returns the first step above the quantity, down the last step below it. For 7, up
         /// gives 10 and down gives 5; down from 1 gives 1, and up when no step is larger returns
-        /// the top step, 999.
+        /// the top step, 999, or the quantity itself when it is higher.
         /// </summary>
         private static int StepQuantity(int direction)
         {
@@ -1426,7 +1426,7 @@ namespace ValheimCreativeMenu
                     }
                 }
 
-                return steps[steps.Length - 1];
+                return Mathf.Max(steps[steps.Length - 1], _quantity);
             }
 
             for (int i = steps.Length - 1; i >= 0; i--)

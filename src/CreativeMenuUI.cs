@@ -1244,14 +1244,14 @@ namespace ValheimCreativeMenu
 
         private static int StepQuantity(int direction)
         {
-            // Up returns the first step above the current quantity, capped at the last step; down
-            // returns the last step below it, or 1. From 7, plus gives 10 and minus gives 5; from
-            // 999, plus stays at 999; from 1, minus stays at 1.
+            // Up returns the first step above the current quantity, or keeps a quantity at or past
+            // the last step; down returns the last step below it, or 1. From 7, plus gives 10 and
+            // minus gives 5; from 999 or 5000, plus stays; from 1, minus stays at 1.
             int[] steps = QuantitySteps;
             if (direction > 0)
             {
                 foreach (int step in steps) if (step > _quantity) return step;
-                return steps[steps.Length - 1];
+                return Mathf.Max(steps[steps.Length - 1], _quantity);
             }
             for (int i = steps.Length - 1; i >= 0; i--) if (steps[i] < _quantity) return steps[i];
             return 1;
