@@ -4,8 +4,8 @@
  * default keys to English.txt and French.txt. Get builds and caches one dictionary for the current
  * language. That dictionary starts from the built-in table (French for French, English for any
  * other language) and is overlaid with the entries parsed from the matching file, or from
- * English.txt when that file is absent. A key found nowhere falls back to the English table and
- * then to the key itself.
+ * English.txt when that file is absent and the language isn't French. A key found nowhere falls
+ * back to the English table and then to the key itself.
  */
 using System;
 using System.Collections.Generic;
@@ -79,8 +79,8 @@ namespace ValheimCreativeMenu
             Dictionary<string, string> result = new Dictionary<string, string>(language == "French" ? French : English);
             string path = Path.Combine(Folder, language + ".txt");
             // A language with no file of its own, such as German, uses English.txt over the
-            // English defaults.
-            if (!File.Exists(path)) path = Path.Combine(Folder, "English.txt");
+            // English defaults; French without French.txt keeps its built-in French table.
+            if (!File.Exists(path) && language != "French") path = Path.Combine(Folder, "English.txt");
             foreach (KeyValuePair<string, string> kv in Parse(path)) result[kv.Key] = kv.Value;
             return result;
         }

@@ -86,7 +86,8 @@ namespace ValheimCreativeMenu
             var path = Path.Combine(Folder, language + ".txt");
             // Example: with German selected and no German.txt, the result is the English table
             // overlaid with English.txt, so edits to the English file also show for that language.
-            if (!File.Exists(path)) path = Path.Combine(Folder, "English.txt");
+            // French without French.txt keeps its built-in French table.
+            if (!File.Exists(path) && language != "French") path = Path.Combine(Folder, "English.txt");
             // File entries overwrite defaults key by key, so a file holding only a few lines
             // changes only those texts.
             foreach (var kv in Parse(path)) dict[kv.Key] = kv.Value;
