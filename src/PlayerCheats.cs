@@ -324,8 +324,8 @@ namespace ValheimCreativeMenu
         internal static void SetFreeCamera(bool on)
         {
             // The game offers only a toggle, so it is called just when the current state differs
-            // from the request.
-            _freeCameraByUs = on;
+            // from the request. A camera that was already open stays the game's own.
+            _freeCameraByUs = on && (_freeCameraByUs || !GameCamera.InFreeFly());
             if (GameCamera.instance != null && GameCamera.InFreeFly() != on)
                 GameCamera.instance.ToggleFreeFly();
         }
