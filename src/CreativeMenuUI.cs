@@ -110,9 +110,9 @@ namespace ValheimCreativeMenu
         private static GameObject _window;
         private static RectTransform _windowRect;
         private static GameObject _creativePage;
-        private static global::UnityEngine.UI.Button _pageCreativeButton;
-        private static global::UnityEngine.UI.Button _pagePlayerButton;
-        private static global::UnityEngine.UI.Button _pageWorldButton;
+        private static Button _pageCreativeButton;
+        private static Button _pagePlayerButton;
+        private static Button _pageWorldButton;
         private static TMP_InputField _searchField;
         private static TextMeshProUGUI _counter;
         private static TextMeshProUGUI _footer;
@@ -136,7 +136,7 @@ namespace ValheimCreativeMenu
         private static TextMeshProUGUI _levelValue;
         private static Button _tamedButton;
         /// <summary>
-        /// CanvasGroups on the option rows, dimmed or enabled by SetRowVisible.
+        /// CanvasGroups on the option rows, dimmed or enabled by SetRowEnabled.
         /// </summary>
         private static CanvasGroup _rowQuantity;
         private static CanvasGroup _rowQuality;
@@ -586,7 +586,7 @@ namespace ValheimCreativeMenu
 
             UiKit.NewText("Credits", root, new Vector2(W - Pad - 320f, 698f),
                 new Vector2(320f, 18f),
-                string.Format(Lang.Get("credits"), "2.0.5"), 12f, UiKit.GoldDim,
+                string.Format(Lang.Get("credits"), CreativeMenuPlugin.PluginVersion), 12f, UiKit.GoldDim,
                 TextAlignmentOptions.MidlineRight);
 
             // === PAGES 2 and 3: character and world ===
@@ -771,7 +771,7 @@ namespace ValheimCreativeMenu
             float rowY = 254f;
             // Quantity row layout: minus at 92, the field from 122 to 176, plus from 178 to 206,
             // and Max from 208 to the row's right edge at 259.
-            _rowQuantity = Stat(content, "RowQuantity", rowY, Lang.Get("quantity"));
+            _rowQuantity = OptionRow(content, "RowQuantity", rowY, Lang.Get("quantity"));
             Button minus = UiKit.NewButton("Minus", _rowQuantity.transform, new Vector2(92f, 0f), new Vector2(28f, 30f), "-", 18f);
             _qtyField = UiKit.NewInputField("Qty", _rowQuantity.transform,
                 new Vector2(122f, 0f), new Vector2(54f, 30f), "1", TMP_InputField.ContentType.IntegerNumber, 16f);
@@ -794,18 +794,18 @@ namespace ValheimCreativeMenu
             _qtyField.onEndEdit.AddListener(_ => RefreshOptions());
 
             rowY += 36f;
-            _rowQuality = Stat(content, "RowQuality", rowY, Lang.Get("quality"));
+            _rowQuality = OptionRow(content, "RowQuality", rowY, Lang.Get("quality"));
             // Quality only has a floor of 1 here, and RefreshOptions then clamps it to the entry's
             // MaxQuality. Variant has a floor of 0 in the same way, and level stays in 1..7.
             _qualityValue = Stepper(_rowQuality.transform, dir => { _quality = Mathf.Max(1, _quality + dir); });
             rowY += 36f;
-            _rowVariant = Stat(content, "RowVariant", rowY, Lang.Get("variant"));
+            _rowVariant = OptionRow(content, "RowVariant", rowY, Lang.Get("variant"));
             _variantValue = Stepper(_rowVariant.transform, dir => { _variant = Mathf.Max(0, _variant + dir); });
             rowY += 36f;
-            _rowLevel = Stat(content, "RowLevel", rowY, Lang.Get("level"));
-            _levelValue = Stepper(_rowLevel.transform, dir => { _level = Mathf.Clamp(_level + dir, 1, 7); });
+            _rowLevel = OptionRow(content, "RowLevel", rowY, Lang.Get("level"));
+            _levelValue = Stepper(_rowLevel.transform, dir => { _level = Mathf.Clamp(_level + dir, 1, CreatureLevels.MaxLevel); });
             rowY += 36f;
-            _rowTamed = Stat(content, "RowTamed", rowY, Lang.Get("tamed"));
+            _rowTamed = OptionRow(content, "RowTamed", rowY, Lang.Get("tamed"));
             // Toggles taming; RefreshOptions then relabels and highlights the button.
             _tamedButton = UiKit.NewButton("Tamed", _rowTamed.transform, new Vector2(92f, 0f),
                 new Vector2(w - 100f, 30f), string.Empty, 14f);
@@ -824,10 +824,10 @@ namespace ValheimCreativeMenu
             _tertiaryButton.onClick.AddListener(() => RunTertiary());
         }
 
-        private static CanvasGroup Stat(Transform parent, string name, float y, string label)
+        private static CanvasGroup OptionRow(Transform parent, string name, float y, string label)
         {
             // Each option row is 251 wide at x 8, with its label in the first 86 units and
-            // controls from 92. The returned CanvasGroup lets SetRowVisible dim the whole row.
+            // controls from 92. The returned CanvasGroup lets SetRowEnabled dim the whole row.
             RectTransform row = UiKit.NewRect(name, parent, new Vector2(8f, y), new Vector2(251f, 30f));
             UiKit.NewText("Label", row, new Vector2(4f, 0f), new Vector2(86f, 30f), label, 15f,
                 UiKit.TextColor, TextAlignmentOptions.MidlineLeft);
@@ -867,7 +867,7 @@ namespace ValheimCreativeMenu
                     new Vector2(startX + index * (cell + gap), StripTop + 4f), new Vector2(cell, cell));
                 Image background = cellRect.gameObject.AddComponent<Image>();
                 if (slotSprite != null) { background.sprite = slotSprite; background.type = slotType; }
-                background.color = new Color(0.55f, 0.45f, 0.32f, 1f);
+                background.color = UiKit.SlotTint;
                 // Each slot records its index, background, icon and label, and RefreshHotbar later
                 // fills the icon and label from UserData.
                 MenuHotbarSlot slot = cellRect.gameObject.AddComponent<MenuHotbarSlot>();
@@ -1034,10 +1034,10 @@ namespace ValheimCreativeMenu
         {
             // Starts from the panel's options so quality, variant, level and taming still apply,
             // then forces a single unit.
-            ActionOptions o = CurrentOptions(entry);
-            o.Quantity = 1;
-            o.UseMaxStack = false;
-            return o;
+            ActionOptions options = CurrentOptions(entry);
+            options.Quantity = 1;
+            options.UseMaxStack = false;
+            return options;
         }
 
         private static void RunPrimary()
@@ -1054,10 +1054,10 @@ namespace ValheimCreativeMenu
             // inventory, without one it is placed as decor, matching the label RefreshOptions
             // gives the button.
             if (entry == null || entry.Kind != EntryKind.Item) return;
-            ActionOptions o = CurrentOptions(entry);
+            ActionOptions options = CurrentOptions(entry);
             // Secondary does the opposite of what the primary action would do.
-            if (entry.WorldPrefab != null) o.ToInventory = true; else o.PlaceAsDecor = true;
-            Run(entry, o);
+            if (entry.WorldPrefab != null) options.ToInventory = true; else options.PlaceAsDecor = true;
+            Run(entry, options);
         }
 
         private static void RunTertiary()
@@ -1065,9 +1065,9 @@ namespace ValheimCreativeMenu
             CatalogEntry entry = Selected;
             // Runs only for entries that have a set, with WholeSet added to the panel's options.
             if (entry == null || !entry.HasSet) return;
-            ActionOptions o = CurrentOptions(entry);
-            o.WholeSet = true;
-            Run(entry, o);
+            ActionOptions options = CurrentOptions(entry);
+            options.WholeSet = true;
+            Run(entry, options);
         }
 
         internal static ActionOptions CurrentOptions(CatalogEntry entry)
@@ -1158,22 +1158,22 @@ namespace ValheimCreativeMenu
             // Runs only with a selection and a built panel, so stepper and toggle clicks without
             // either stop after changing their value.
             if (entry == null || _detailRoot == null) return;
-            bool item = entry.Kind == EntryKind.Item;
-            bool creature = entry.Kind == EntryKind.Creature;
+            bool isItem = entry.Kind == EntryKind.Item;
+            bool isCreature = entry.Kind == EntryKind.Creature;
             // Rows whose option does not apply to the selected kind of entry are dimmed.
-            SetRowVisible(_rowQuantity, item || creature);
-            SetRowVisible(_rowQuality, item && entry.MaxQuality > 1);
-            SetRowVisible(_rowVariant, item && entry.Variants > 1);
-            SetRowVisible(_rowLevel, creature);
-            SetRowVisible(_rowTamed, creature);
+            SetRowEnabled(_rowQuantity, isItem || isCreature);
+            SetRowEnabled(_rowQuality, isItem && entry.MaxQuality > 1);
+            SetRowEnabled(_rowVariant, isItem && entry.Variants > 1);
+            SetRowEnabled(_rowLevel, isCreature);
+            SetRowEnabled(_rowTamed, isCreature);
             // The stored quality and variant are narrowed to this entry and stay that way, so
             // selecting an entry with fewer variants lowers the value for later entries too. The
             // Max guards keep each clamp range valid when MaxQuality or Variants is below 1.
             _quality = Mathf.Clamp(_quality, 1, Mathf.Max(1, entry.MaxQuality));
             _variant = Mathf.Clamp(_variant, 0, Mathf.Max(0, entry.Variants - 1));
-            _qualityValue.text = item ? _quality + " / " + entry.MaxQuality : "-";
+            _qualityValue.text = isItem ? _quality + " / " + entry.MaxQuality : "-";
             // Variant is shown one-based: a stored 0 out of 3 variants reads "1 / 3".
-            _variantValue.text = item ? (_variant + 1) + " / " + entry.Variants : "-";
+            _variantValue.text = isItem ? (_variant + 1) + " / " + entry.Variants : "-";
             // Level 1 shows zero stars and level 7 shows six.
             _levelValue.text = string.Format(Lang.Get("stars_value"), _level - 1);
             UiKit.SetLabel(_tamedButton, _tamed ? Lang.Get("yes") : Lang.Get("no"));
@@ -1187,14 +1187,14 @@ namespace ValheimCreativeMenu
             // over into the inventory.
             string primary;
             if (entry.PlacesWithHammer) primary = Lang.Get("action_place");
-            else if (creature) primary = Lang.Get("action_spawn");
+            else if (isCreature) primary = Lang.Get("action_spawn");
             else primary = Lang.Get("action_give");
             UiKit.SetLabel(_primaryButton, primary);
 
             // Every item gets the secondary button; the tertiary set button appears only for items
             // that have a set and no world prefab.
-            bool wantSecondary = item;
-            bool wantTertiary = item && entry.WorldPrefab == null && entry.HasSet;
+            bool wantSecondary = isItem;
+            bool wantTertiary = isItem && entry.WorldPrefab == null && entry.HasSet;
             _secondaryButton.gameObject.SetActive(wantSecondary);
             _tertiaryButton.gameObject.SetActive(wantTertiary);
             if (wantSecondary)
@@ -1228,13 +1228,13 @@ namespace ValheimCreativeMenu
             UiKit.SetSelected(_maxButton, _useMax);
         }
 
-        private static void SetRowVisible(CanvasGroup row, bool visible)
+        private static void SetRowEnabled(CanvasGroup row, bool enabled)
         {
             // Dimmed rows stay in place at 35% opacity and stop taking clicks, so the layout never
             // shifts between entries.
-            row.alpha = visible ? 1f : 0.35f;
-            row.interactable = visible;
-            row.blocksRaycasts = visible;
+            row.alpha = enabled ? 1f : 0.35f;
+            row.interactable = enabled;
+            row.blocksRaycasts = enabled;
         }
 
         /// <summary>

@@ -16,7 +16,7 @@ internal sealed class MenuHotbarSlot : MonoBehaviour, IPointerClickHandler, IPoi
     internal Image Icon = null!;
     internal TextMeshProUGUI Label = null!;
 
-    private static readonly Color Normal = new Color(0.55f, 0.45f, 0.32f, 1f);
+    private static readonly Color Normal = UiKit.SlotTint;
 
     public void OnDrop(PointerEventData e)
     {
