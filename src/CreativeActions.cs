@@ -222,7 +222,7 @@ namespace ValheimCreativeMenu
             int count = Mathf.Clamp(options.UseMaxStack ? cap : options.Quantity, 1, cap);
             // Level is kept within 1..7, and level 1 skips SetLevel so the prefab keeps its own
             // level.
-            int level = Mathf.Clamp(options.Level, 1, 7);
+            int level = Mathf.Clamp(options.Level, 1, CreatureLevels.MaxLevel);
             Vector3 origin = PointInFront(player, 4f);
             // Spawned creatures face back toward the player.
             Quaternion rotation = Quaternion.LookRotation(-player.transform.forward);

@@ -118,7 +118,7 @@ namespace ValheimCreativeMenu
 
             // The payload is the version, a semicolon, then 1 when the server's admin-only setting
             // is on and 0 otherwise.
-            string payload = "2.0.5;" + (CreativeMenuPlugin.AdminOnly.Value ? "1" : "0");
+            string payload = CreativeMenuPlugin.PluginVersion + ";" + (CreativeMenuPlugin.AdminOnly.Value ? "1" : "0");
             ZRoutedRpc.instance.InvokeRoutedRPC(sender, RpcConfig, payload);
         }
 
@@ -149,11 +149,11 @@ namespace ValheimCreativeMenu
                                      ", admin seulement = " + _serverAdminOnly);
 
             // A version mismatch only shows a message; the received flag has already been applied.
-            if (serverVersion != "2.0.5" && Player.m_localPlayer != null)
+            if (serverVersion != CreativeMenuPlugin.PluginVersion && Player.m_localPlayer != null)
             {
                 Player.m_localPlayer.Message(
                     MessageHud.MessageType.Center,
-                    string.Format(Lang.Get("version_mismatch"), serverVersion, "2.0.5"));
+                    string.Format(Lang.Get("version_mismatch"), serverVersion, CreativeMenuPlugin.PluginVersion));
             }
         }
     }

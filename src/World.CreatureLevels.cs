@@ -545,7 +545,7 @@ internal static class CreatureLevels
         return true;
     }
 
-    // Boss stars go under the health bar, a lvl_2-like center lane the boss HUD lacks.
+    // Boss stars go under the health bar, a level_2-like center lane the boss HUD lacks.
     private static Image StarTemplate(EnemyHud hud)
     {
         if (_starTemplate != null)
@@ -556,8 +556,8 @@ internal static class CreatureLevels
         {
             return null;
         }
-        Transform baked = hud.m_baseHud.transform.Find("level_2");
-        _starTemplate = baked != null ? baked.GetComponentInChildren<Image>(true) : null;
+        Transform level2 = hud.m_baseHud.transform.Find("level_2");
+        _starTemplate = level2 != null ? level2.GetComponentInChildren<Image>(true) : null;
         return _starTemplate;
     }
 
@@ -660,8 +660,7 @@ internal static class CreatureLevels
             {
                 continue;
             }
-            // Six matches MaxLevel - 1.
-            int stars = Mathf.Clamp(character.GetLevel() - 1, 0, 6);
+            int stars = Mathf.Clamp(character.GetLevel() - 1, 0, MaxLevel - 1);
             if (character.IsBoss())
             {
                 // Bosses get a separate star row instead of level2 copies.
