@@ -225,10 +225,10 @@ namespace ValheimCreativeMenu
         // Adds the effect when it is missing, then sets its duration and restarts its timer.
         private static void ApplyEffect(Player player, int hash, float ttl)
         {
-            SEMan sme = player.GetSEMan();
+            SEMan seMan = player.GetSEMan();
             // Reuses the effect already on the player, or else adds it. A null result leaves
             // everything unchanged.
-            StatusEffect effect = sme.GetStatusEffect(hash) ?? sme.AddStatusEffect(hash, true);
+            StatusEffect effect = seMan.GetStatusEffect(hash) ?? seMan.AddStatusEffect(hash, true);
             if (effect == null) return;
             effect.m_ttl = ttl;
             // Zeroing the elapsed time restarts the countdown from the full duration.
@@ -268,9 +268,9 @@ namespace ValheimCreativeMenu
             player.SetHealth(player.GetMaxHealth());
             player.AddStamina(player.GetMaxStamina());
             player.AddEitr(player.GetMaxEitr());
-            SEMan sme = player.GetSEMan();
+            SEMan seMan = player.GetSEMan();
             // Every listed hash is removed, whether or not it is present.
-            foreach (int hash in BadEffects) sme.RemoveStatusEffect(hash, true);
+            foreach (int hash in BadEffects) seMan.RemoveStatusEffect(hash, true);
         }
 
         internal static void RaiseSkills()
@@ -472,15 +472,15 @@ namespace ValheimCreativeMenu
             if (_ghostApplied) SetGhostState(player, false);
             if (_flyApplied) SetFlyState(player, false);
             // An endless rested bonus is removed, a timed one runs out on its own.
-            SEMan sme = player.GetSEMan();
+            SEMan seMan = player.GetSEMan();
             // An endless rested bonus is removed, and a timed one runs out on its own.
             if (RestedForever)
             {
-                StatusEffect rested = sme.GetStatusEffect(RestedHash);
+                StatusEffect rested = seMan.GetStatusEffect(RestedHash);
                 // Only a bonus with duration 0, the endless marker, is removed.
-                if (rested != null && rested.m_ttl <= 0f) sme.RemoveStatusEffect(RestedHash, true);
+                if (rested != null && rested.m_ttl <= 0f) seMan.RemoveStatusEffect(RestedHash, true);
             }
-            if (_activePowerHash != 0) sme.RemoveStatusEffect(_activePowerHash, true);
+            if (_activePowerHash != 0) seMan.RemoveStatusEffect(_activePowerHash, true);
             UndoEnvironment();
             StopOurFreeCamera();
             ResetChoices();

@@ -92,29 +92,28 @@ namespace ValheimCreativeMenu
             // Running vertical offset inside the card. Each switch row takes 88 and each gap after
             // a separator 14. This puts rows at 62, 164 and 266, separators at 150, 252 and 354,
             // and the slider at 372.
-            float toggle = 62f;
-            _god = PageKit.SwitchRow(card, "God", toggle, Lang.Get("god"), Lang.Get("god_desc"), Changed(PlayerCheats.SetGod));
-            PageKit.Separator(card, toggle += 88f);
-            _ghost = PageKit.SwitchRow(card, "Ghost", toggle += 14f, Lang.Get("ghost"), Lang.Get("ghost_desc"), Changed(PlayerCheats.SetGhost));
-            PageKit.Separator(card, toggle += 88f);
-            _fly = PageKit.SwitchRow(card, "Fly", toggle += 14f, Lang.Get("fly"), Lang.Get("fly_desc"), Changed(PlayerCheats.SetFly));
-            PageKit.Separator(card, toggle += 88f);
-            toggle += 18f;
+            float y = 62f;
+            _god = PageKit.SwitchRow(card, "God", y, Lang.Get("god"), Lang.Get("god_desc"), Changed(PlayerCheats.SetGod));
+            PageKit.Separator(card, y += 88f);
+            _ghost = PageKit.SwitchRow(card, "Ghost", y += 14f, Lang.Get("ghost"), Lang.Get("ghost_desc"), Changed(PlayerCheats.SetGhost));
+            PageKit.Separator(card, y += 88f);
+            _fly = PageKit.SwitchRow(card, "Fly", y += 14f, Lang.Get("fly"), Lang.Get("fly_desc"), Changed(PlayerCheats.SetFly));
+            PageKit.Separator(card, y += 88f);
+            y += 18f;
             // The slider value is rounded to a whole number before SetFlySpeed clamps it.
-            _flySpeedValue = PageKit.SliderRow(card, "FlySpeed", toggle, Lang.Get("fly_speed"),
+            _flySpeedValue = PageKit.SliderRow(card, "FlySpeed", y, Lang.Get("fly_speed"),
                 PlayerCheats.FlySpeedMin, PlayerCheats.FlySpeedMax, PlayerCheats.FlySpeed, delegate(float v)
                 { PlayerCheats.SetFlySpeed(Mathf.RoundToInt(v)); RefreshFlySpeed(); }, out _flySpeed);
-            UiKit.NewText("Slow", card, new Vector2(16f, toggle + 58f), new Vector2(150f, 22f), Lang.Get("fly_slow"), 13f, UiKit.TextDim, TextAlignmentOptions.MidlineLeft);
-            UiKit.NewText("Fast", card, new Vector2(PageKit.Inner - 16f - 150f, toggle + 58f), new Vector2(150f, 22f), Lang.Get("fly_fast"), 13f, UiKit.TextDim, TextAlignmentOptions.MidlineRight);
-            UiKit.NewButton("FlySpeedReset", card, new Vector2(16f, toggle + 92f), new Vector2(PageKit.Inner - 32f, 34f), Lang.Get("fly_speed_reset"), 14f).onClick.AddListener(
+            UiKit.NewText("Slow", card, new Vector2(16f, y + 58f), new Vector2(150f, 22f), Lang.Get("fly_slow"), 13f, UiKit.TextDim, TextAlignmentOptions.MidlineLeft);
+            UiKit.NewText("Fast", card, new Vector2(PageKit.Inner - 16f - 150f, y + 58f), new Vector2(150f, 22f), Lang.Get("fly_fast"), 13f, UiKit.TextDim, TextAlignmentOptions.MidlineRight);
+            UiKit.NewButton("FlySpeedReset", card, new Vector2(16f, y + 92f), new Vector2(PageKit.Inner - 32f, 34f), Lang.Get("fly_speed_reset"), 14f).onClick.AddListener(
                 delegate
                 {
                     UiKit.PlayClick();
                     // Resets to the captured default and moves the slider without notification, so
                     // its handler is not run a second time.
                     PlayerCheats.SetFlySpeed(PlayerCheats.DefaultFlySpeed);
-                    Slider _slider = _flySpeed;
-                    _slider.SetValueWithoutNotify(PlayerCheats.FlySpeed);
+                    _flySpeed.SetValueWithoutNotify(PlayerCheats.FlySpeed);
                     RefreshFlySpeed();
                 });
         }
@@ -134,12 +133,12 @@ namespace ValheimCreativeMenu
         // A rested bonus and the bosses' powers, either of which can be kept on for good.
         private static void BuildComfort(RectTransform card)
         {
-            float label = 60f;
-            PageKit.Heading(card, "RestedLabel", label, Lang.Get("rested"));
+            float y = 60f;
+            PageKit.Heading(card, "RestedLabel", y, Lang.Get("rested"));
             float restedSpacing = 4f;
             // Five equal buttons across the inner width, less a 32 margin and four gaps of 4:
             // width = (Inner - 48) / 5.
-            float restedWidth = (PageKit.Inner - 32f - restedSpacing * (float)(RestedMinutes.Length - 1)) / (float)RestedMinutes.Length;
+            float restedWidth = (PageKit.Inner - 32f - restedSpacing * (RestedMinutes.Length - 1)) / RestedMinutes.Length;
             for (int r = 0; r < RestedMinutes.Length; r++)
             {
                 // The index is copied so each click handler keeps its own value.
@@ -148,8 +147,8 @@ namespace ValheimCreativeMenu
                 string caption = ((minutes == 0) ? Lang.Get("rested_none")
                         : minutes < 0 ? Lang.Get("rested_infinite")
                         : string.Format(Lang.Get("minutes"), minutes));
-                Button button = UiKit.NewButton("Rested" + i, card, new Vector2(16f + (float)i * (restedWidth + restedSpacing), label + 32f), new Vector2(restedWidth, 34f), caption, 14f);
-                ((UnityEngine.Events.UnityEvent)button.onClick).AddListener(delegate
+                Button button = UiKit.NewButton("Rested" + i, card, new Vector2(16f + i * (restedWidth + restedSpacing), y + 32f), new Vector2(restedWidth, 34f), caption, 14f);
+                button.onClick.AddListener(delegate
                 {
                     UiKit.PlayClick();
                     // Stored before SetRested so that RefreshRested highlights this button.
@@ -159,13 +158,13 @@ namespace ValheimCreativeMenu
                 });
                 RestedButtons.Add(button);
             }
-            _restedState = UiKit.NewText("RestedState", card, new Vector2(16f, label + 72f), new Vector2(PageKit.Inner - 32f, 22f), string.Empty, 14f, UiKit.TextDim, TextAlignmentOptions.MidlineLeft);
+            _restedState = UiKit.NewText("RestedState", card, new Vector2(16f, y + 72f), new Vector2(PageKit.Inner - 32f, 22f), string.Empty, 14f, UiKit.TextDim, TextAlignmentOptions.MidlineLeft);
 
-            PageKit.Separator(card, label += 106f);
-            label += 12f;
-            PageKit.Heading(card, "PowersLabel", label, Lang.Get("boss_powers"));
-            PageKit.Note(card, "PowersDesc", label + 28f, 38f, Lang.Get("boss_powers_desc"));
-            float listTop = label + 72f;
+            PageKit.Separator(card, y += 106f);
+            y += 12f;
+            PageKit.Heading(card, "PowersLabel", y, Lang.Get("boss_powers"));
+            PageKit.Note(card, "PowersDesc", y + 28f, 38f, Lang.Get("boss_powers_desc"));
+            float listTop = y + 72f;
             // The list reaches down to 589 in the card, leaving a margin of 16 below.
             RectTransform list = UiControls.NewScrollList("Powers", card, new Vector2(16f, listTop), new Vector2(PageKit.Inner - 32f, 589f - listTop - 16f), out _);
             float rowTop = 4f;
@@ -189,40 +188,40 @@ namespace ValheimCreativeMenu
         // Healing, skills, the map and the free camera.
         private static void BuildTools(RectTransform card)
         {
-            float label = 60f;
-            PageKit.Heading(card, "HealLabel", label, Lang.Get("heal_title"));
-            UiKit.NewButton("Heal", card, new Vector2(16f, label + 30f), new Vector2(PageKit.Inner - 32f, 36f), Lang.Get("heal"), 15f).onClick.AddListener(delegate
+            float y = 60f;
+            PageKit.Heading(card, "HealLabel", y, Lang.Get("heal_title"));
+            UiKit.NewButton("Heal", card, new Vector2(16f, y + 30f), new Vector2(PageKit.Inner - 32f, 36f), Lang.Get("heal"), 15f).onClick.AddListener(delegate
             {
                 UiKit.PlayClick();
                 PlayerCheats.Heal();
                 PageKit.Message(Lang.Get("healed"));
             });
 
-            PageKit.Separator(card, label += 80f);
-            PageKit.Heading(card, "SkillsLabel", label += 12f, Lang.Get("skills_title"));
-            Button max;
-            Button reset;
-            PageKit.TwoButtons(card, label + 30f, Lang.Get("skills_max"), delegate
+            PageKit.Separator(card, y += 80f);
+            PageKit.Heading(card, "SkillsLabel", y += 12f, Lang.Get("skills_title"));
+            Button leftButton;
+            Button rightButton;
+            PageKit.TwoButtons(card, y + 30f, Lang.Get("skills_max"), delegate
             {
                 PlayerCheats.RaiseSkills();
                 PageKit.Message(Lang.Get("skills_maxed"));
-            }, Lang.Get("skills_reset"), delegate { }, out max, out reset);
-            new ConfirmButton(reset, Lang.Get("skills_reset"), delegate { PlayerCheats.ResetSkills(); PageKit.Message(Lang.Get("skills_were_reset")); });
+            }, Lang.Get("skills_reset"), delegate { }, out leftButton, out rightButton);
+            new ConfirmButton(rightButton, Lang.Get("skills_reset"), delegate { PlayerCheats.ResetSkills(); PageKit.Message(Lang.Get("skills_were_reset")); });
 
-            PageKit.Separator(card, label += 80f);
-            PageKit.Heading(card, "MapLabel", label += 12f, Lang.Get("map_title"));
-            PageKit.TwoButtons(card, label + 30f, Lang.Get("map_reveal"), delegate
+            PageKit.Separator(card, y += 80f);
+            PageKit.Heading(card, "MapLabel", y += 12f, Lang.Get("map_title"));
+            PageKit.TwoButtons(card, y + 30f, Lang.Get("map_reveal"), delegate
             {
                 PlayerCheats.RevealMap();
                 PageKit.Message(Lang.Get("map_revealed"));
-            }, Lang.Get("map_hide"), delegate { }, out max, out reset);
-            new ConfirmButton(reset, Lang.Get("map_hide"), delegate { PlayerCheats.HideMap(); PageKit.Message(Lang.Get("map_hidden")); });
-            PageKit.Separator(card, label += 80f);
-            _mapTeleport = PageKit.SwitchRow(card, "MapTeleport", label += 14f, Lang.Get("map_teleport"), Lang.Get("map_teleport_desc"), Changed(PlayerCheats.SetMapTeleport));
-            PageKit.Separator(card, label += 88f);
+            }, Lang.Get("map_hide"), delegate { }, out leftButton, out rightButton);
+            new ConfirmButton(rightButton, Lang.Get("map_hide"), delegate { PlayerCheats.HideMap(); PageKit.Message(Lang.Get("map_hidden")); });
+            PageKit.Separator(card, y += 80f);
+            _mapTeleport = PageKit.SwitchRow(card, "MapTeleport", y += 14f, Lang.Get("map_teleport"), Lang.Get("map_teleport_desc"), Changed(PlayerCheats.SetMapTeleport));
+            PageKit.Separator(card, y += 88f);
             string exit = PhotoMode.KeyName(CreativeMenuPlugin.FreeCameraExitKey.Value);
             // Switching the camera on also closes the menu through CreativeMenuUI.Close.
-            _freeCamera = PageKit.SwitchRow(card, "FreeCamera", label += 14f, Lang.Get("free_camera"), string.Format(Lang.Get("photo_mode_desc"), exit), delegate(bool on)
+            _freeCamera = PageKit.SwitchRow(card, "FreeCamera", y += 14f, Lang.Get("free_camera"), string.Format(Lang.Get("photo_mode_desc"), exit), delegate(bool on)
             {
                 PlayerCheats.SetFreeCamera(on);
                 if (on) CreativeMenuUI.Close(true);

@@ -108,9 +108,8 @@ namespace ValheimCreativeMenu
                 () => { PlayerCheats.SetWeather(null); RefreshWeather(); })));
             foreach (string weather in PlayerCheats.Weathers())
             {
-                string name = weather;
-                WeatherButtons.Add(new KeyValuePair<string, Button>(name, PageKit.ListButton(list, PageKit.Pretty(name), null, ref rowTop,
-                    () => { PlayerCheats.SetWeather(name); RefreshWeather(); })));
+                WeatherButtons.Add(new KeyValuePair<string, Button>(weather, PageKit.ListButton(list, PageKit.Pretty(weather), null, ref rowTop,
+                    () => { PlayerCheats.SetWeather(weather); RefreshWeather(); })));
             }
             UiControls.SetContentHeight(list, rowTop + 4f);
         }
@@ -172,8 +171,7 @@ namespace ValheimCreativeMenu
             rowTop = 4f;
             foreach (string raid in WorldActions.Raids())
             {
-                string name = raid;
-                PageKit.ListButton(raids, PageKit.Pretty(name), null, ref rowTop, () => WorldActions.Request(WorldActions.RaidStart, _radius, name));
+                PageKit.ListButton(raids, PageKit.Pretty(raid), null, ref rowTop, () => WorldActions.Request(WorldActions.RaidStart, _radius, raid));
             }
             UiControls.SetContentHeight(raids, rowTop + 4f);
             UiKit.NewButton("RaidStop", body, new Vector2(16f, 540f), new Vector2(PageKit.Inner - 32f, 36f), Lang.Get("raid_stop"), 14f).onClick.AddListener(delegate
