@@ -48,13 +48,13 @@ namespace ValheimCreativeMenu
             {
                 _entries = Build();
                 _byPrefab = new Dictionary<string, CatalogEntry>();
-                foreach (CatalogEntry item in _entries)
+                foreach (CatalogEntry entry in _entries)
                 {
                     // Only the first entry per name is kept, so Find returns the one with the
                     // lowest category, then the alphabetically first name.
-                    if (!_byPrefab.ContainsKey(item.PrefabName))
+                    if (!_byPrefab.ContainsKey(entry.PrefabName))
                     {
-                        _byPrefab[item.PrefabName] = item;
+                        _byPrefab[entry.PrefabName] = entry;
                     }
                 }
 
@@ -261,13 +261,13 @@ namespace ValheimCreativeMenu
 
             // A piece counts only when it has an icon, and then its icon and name take priority.
             bool withPiece = piece != null && piece.m_icon != null;
-            ItemDrop yield = pickable.m_itemPrefab.GetComponent<ItemDrop>();
-            if (yield == null || yield.m_itemData == null || yield.m_itemData.m_shared == null)
+            ItemDrop yieldDrop = pickable.m_itemPrefab.GetComponent<ItemDrop>();
+            if (yieldDrop == null || yieldDrop.m_itemData == null || yieldDrop.m_itemData.m_shared == null)
             {
                 return null;
             }
 
-            ItemDrop.ItemData.SharedData yieldShared = yield.m_itemData.m_shared;
+            ItemDrop.ItemData.SharedData yieldShared = yieldDrop.m_itemData.m_shared;
             // The piece icon is used first, otherwise the yielded item's first icon.
             Sprite icon = withPiece
                 ? piece.m_icon
@@ -279,7 +279,7 @@ namespace ValheimCreativeMenu
 
             // Nom : celui imposé par la plante, sinon celui de la pièce, sinon celui de ce
             // qu'elle donne (précédé de « buisson » pour les buissons).
-            string gave = Loc(yieldShared.m_name, pickable.m_itemPrefab.name);
+            string yieldName = Loc(yieldShared.m_name, pickable.m_itemPrefab.name);
             // Name priority is the plant's override, then the piece name, then a name built from
             // the yield.
             string name = Loc(pickable.m_overrideName, string.Empty);
@@ -294,8 +294,8 @@ namespace ValheimCreativeMenu
                 // and the nature_bush text is formatted with the yield's name.
                 string id = go.name.ToLowerInvariant();
                 name = id.Contains("bush") || id.Contains("shrub")
-                    ? string.Format(Lang.Get("nature_bush"), gave)
-                    : gave;
+                    ? string.Format(Lang.Get("nature_bush"), yieldName)
+                    : yieldName;
             }
 
             return new CatalogEntry
@@ -305,7 +305,7 @@ namespace ValheimCreativeMenu
                 Prefab = go,
                 PrefabName = go.name,
                 DisplayName = name,
-                Description = string.Format(Lang.Get("nature_gives"), gave),
+                Description = string.Format(Lang.Get("nature_gives"), yieldName),
                 Icon = icon,
             };
         }

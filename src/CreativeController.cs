@@ -128,13 +128,13 @@ namespace ValheimCreativeMenu
 
             // Slot keys are 1-based and hotbar cells are 0-based, so key 1 reads cell 0.
             int cell = index - 1;
-            string prefab = UserData.GetHotbar(cell);
-            if (prefab == null)
+            string prefabName = UserData.GetHotbar(cell);
+            if (prefabName == null)
             {
                 return false; // emplacement vide : laisser le jeu construire les pièces de base
             }
 
-            CatalogEntry entry = CreativeCatalog.Find(prefab);
+            CatalogEntry entry = CreativeCatalog.Find(prefabName);
             if (entry != null)
             {
                 // Creatures return false, so the slot is left to the game.
@@ -154,13 +154,13 @@ namespace ValheimCreativeMenu
             else
             {
                 // Prefab hors catalogue : on le construit directement.
-                GameObject found = ZNetScene.instance != null ? ZNetScene.instance.GetPrefab(prefab) : null;
-                if (found == null)
+                GameObject prefab = ZNetScene.instance != null ? ZNetScene.instance.GetPrefab(prefabName) : null;
+                if (prefab == null)
                 {
                     return false;
                 }
 
-                CreativeBuild.Start(player, found, prefab, null);
+                CreativeBuild.Start(player, prefab, prefabName, null);
             }
 
             // Highlights the slot only when the action was taken over here.
