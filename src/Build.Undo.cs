@@ -14,7 +14,7 @@ internal static class History
     private sealed class HistoryAction
     {
         public bool Placed;
-        public string Prefab;
+        public string PrefabName;
         public Vector3 Position;
         public Quaternion Rotation;
         /// <summary>
@@ -27,14 +27,14 @@ internal static class History
     private static readonly List<HistoryAction> UndoStack = new List<HistoryAction>();
     private static readonly List<HistoryAction> RedoStack = new List<HistoryAction>();
 
-    internal static void RecordPlaced(GameObject instance, string prefab, Vector3 pos, Quaternion rot)
+    internal static void RecordPlaced(GameObject instance, string prefabName, Vector3 pos, Quaternion rot)
     {
-        Push(new HistoryAction { Placed = true, Prefab = prefab, Position = pos, Rotation = rot, Instance = instance });
+        Push(new HistoryAction { Placed = true, PrefabName = prefabName, Position = pos, Rotation = rot, Instance = instance });
     }
 
-    internal static void RecordRemoved(string prefab, Vector3 pos, Quaternion rot)
+    internal static void RecordRemoved(string prefabName, Vector3 pos, Quaternion rot)
     {
-        Push(new HistoryAction { Placed = false, Prefab = prefab, Position = pos, Rotation = rot });
+        Push(new HistoryAction { Placed = false, PrefabName = prefabName, Position = pos, Rotation = rot });
     }
 
     internal static void Clear()
@@ -132,7 +132,7 @@ internal static class History
 
     private static GameObject Spawn(HistoryAction action)
     {
-        GameObject prefab = ZNetScene.instance != null ? ZNetScene.instance.GetPrefab(action.Prefab) : null;
+        GameObject prefab = ZNetScene.instance != null ? ZNetScene.instance.GetPrefab(action.PrefabName) : null;
         if (prefab == null)
         {
             return null;

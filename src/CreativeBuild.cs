@@ -88,7 +88,7 @@ namespace ValheimCreativeMenu
             if (!hammer.m_equipped) { player.EquipItem(hammer); }
             // Calls vanilla SetPlaceMode with the creative table through the delegate declared at
             // the end of the class.
-            PlaceMode(player, table);
+            SetPlaceMode(player, table);
             player.SetSelectedPiece(proxy);
             SetupGhost(player);
 
@@ -181,7 +181,7 @@ namespace ValheimCreativeMenu
             // The item in the right hand supplies the table to return to; with no such item, place
             // mode is set with a null table.
             ItemDrop.ItemData hammer = CreativeHammer.GetRightItem(player);
-            PlaceMode(player, hammer != null ? hammer.m_shared.m_buildPieces : null);
+            SetPlaceMode(player, hammer != null ? hammer.m_shared.m_buildPieces : null);
         }
 
         // -------------------------------------------------------------------- Harmony entries
@@ -311,17 +311,17 @@ namespace ValheimCreativeMenu
             // The layer named piece is used unless it is unknown or outside the ray mask. In that
             // case the lowest layer in the mask is used: a mask with only bits 0 and 9 set picks
             // layer 0.
-            int piece = LayerMask.NameToLayer("piece");
-            if (mask != 0 && (piece < 0 || ((mask & (1 << piece)) == 0)))
+            int pieceLayer = LayerMask.NameToLayer("piece");
+            if (mask != 0 && (pieceLayer < 0 || ((mask & (1 << pieceLayer)) == 0)))
             {
                 for (int layer = 0; layer < 32; layer++)
                 {
-                    if ((mask & (1 << layer)) != 0) { piece = layer; break; }
+                    if ((mask & (1 << layer)) != 0) { pieceLayer = layer; break; }
                 }
             }
             // Happens only when the piece layer is unknown and there is no local player, which
             // leaves the mask at zero; nothing is changed then.
-            if (piece < 0) { return; }
+            if (pieceLayer < 0) { return; }
 
             // Pass 1: move colliders onto a hit layer and look for a usable convex one -
             // nonconvex mesh colliders don't count.
@@ -331,7 +331,7 @@ namespace ValheimCreativeMenu
                 // Without a mask, colliders keep their layers and are only inspected.
                 if (mask != 0 && (mask & (1 << col.gameObject.layer)) == 0)
                 {
-                    col.gameObject.layer = piece;
+                    col.gameObject.layer = pieceLayer;
                 }
                 MeshCollider mesh = col as MeshCollider;
                 // Disabled colliders and triggers do not count; a mesh collider counts only when
@@ -349,12 +349,12 @@ namespace ValheimCreativeMenu
             foreach (MeshFilter mf in clone.GetComponentsInChildren<MeshFilter>(true))
             {
                 if (mf.sharedMesh == null) { continue; }
-                Bounds b = mf.sharedMesh.bounds;
+                Bounds meshBounds = mf.sharedMesh.bounds;
                 // The three low bits of i pick the sign on x, y and z, so i = 5 gives the corner
                 // (+x, -y, +z) and the eight values cover every corner.
                 for (int i = 0; i < 8; i++)
                 {
-                    Vector3 corner = b.center + Vector3.Scale(b.extents,
+                    Vector3 corner = meshBounds.center + Vector3.Scale(meshBounds.extents,
                         new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1));
                     // Mesh space to world to root space, so the offset, rotation and scale of each
                     // child are taken into account.
@@ -376,7 +376,7 @@ namespace ValheimCreativeMenu
             box.center = bounds.center;
             // Each axis is at least 0.05, so a flat quad whose y size is 0 still gets a thin box.
             box.size = Vector3.Max(bounds.size, new Vector3(0.05f, 0.05f, 0.05f));
-            clone.layer = piece;
+            clone.layer = pieceLayer;
         }
 
         private static IEnumerator DumpLater(GameObject go, string name)
@@ -771,7 +771,7 @@ namespace ValheimCreativeMenu
         /// <summary>
         /// The SetPlaceMode overload taking a PieceTable, chosen by its parameter types.
         /// </summary>
-        private static readonly System.Action<Player, PieceTable> PlaceMode =
+        private static readonly System.Action<Player, PieceTable> SetPlaceMode =
             AccessTools.MethodDelegate<System.Action<Player, PieceTable>>(AccessTools.Method(typeof(Player), "SetPlaceMode", new System.Type[] { typeof(PieceTable) }));
         private static readonly AccessTools.FieldRef<PieceTable, List<List<Piece>>> AvailableByCategory =
             AccessTools.FieldRefAccess<PieceTable, List<List<Piece>>>("m_availablePiecesByCategory");

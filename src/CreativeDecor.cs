@@ -34,12 +34,12 @@ namespace ValheimCreativeMenu
         {
             Entry = entry;
             // With no icon the fallback text takes the icon's place.
-            bool hasArt = entry.Icon != null;
+            bool hasIcon = entry.Icon != null;
             Icon.sprite = entry.Icon;
-            Icon.enabled = hasArt;
+            Icon.enabled = hasIcon;
             // An unowned DLC entry shows its icon at 35% alpha together with the DLC tag.
             Icon.color = entry.DlcOwned ? Color.white : new Color(1f, 1f, 1f, 0.35f);
-            Fallback.enabled = !hasArt;
+            Fallback.enabled = !hasIcon;
             Favorite.enabled = UserData.IsFavorite(entry.PrefabName);
             // Only a slot number above 0 is shown; otherwise the label is cleared.
             int hotbarSlot = UserData.HotbarNumberOf(entry.PrefabName);
@@ -131,16 +131,16 @@ namespace ValheimCreativeMenu
                 Body(drop) = null;
             }
 
-            Floating submersion = drop.GetComponent<Floating>();
-            if (submersion != null)
+            Floating floating = drop.GetComponent<Floating>();
+            if (floating != null)
             {
-                submersion.enabled = false;
+                floating.enabled = false;
             }
 
             // Couche de collision d'une pièce : le joueur marche dessus. Un collider à maillage
             // non lisible passe sur la couche non solide.
-            int solid = LayerMask.NameToLayer("piece");
-            int hollow = LayerMask.NameToLayer("piece_nonsolid");
+            int solidLayer = LayerMask.NameToLayer("piece");
+            int nonSolidLayer = LayerMask.NameToLayer("piece_nonsolid");
             foreach (Collider collider in drop.GetComponentsInChildren<Collider>(true))
             {
                 // Trigger colliders keep their layer; every other collider, readable or not a mesh
@@ -152,7 +152,7 @@ namespace ValheimCreativeMenu
 
                 MeshCollider mesh = collider as MeshCollider;
                 bool unreadable = mesh != null && mesh.sharedMesh != null && !mesh.sharedMesh.isReadable;
-                collider.gameObject.layer = unreadable ? hollow : solid;
+                collider.gameObject.layer = unreadable ? nonSolidLayer : solidLayer;
             }
 
             // Certains objets embarquent leur version « pièce » : on l'affiche et on masque

@@ -112,25 +112,25 @@ namespace ValheimCreativeMenu
             Hud h = Hud.instance;
             RectTransform rt = _hints.rectTransform;
             RectTransform bar = h.m_staminaBar2Root;
-            RectTransform icons = h.m_buildSelection != null ? h.m_buildSelection.rectTransform : null;
+            RectTransform buildIcons = h.m_buildSelection != null ? h.m_buildSelection.rectTransform : null;
             // Fallback when either target is missing or the build icons are hidden: 90 units above
             // the bar's pivot, scaled by the root's world scale so the gap holds at any canvas
             // scale.
-            if (bar == null || icons == null || !icons.gameObject.activeInHierarchy)
+            if (bar == null || buildIcons == null || !buildIcons.gameObject.activeInHierarchy)
             {
                 UiKit.MoveTo(rt, _root.transform.position + new Vector3(0f, 90f * _root.transform.lossyScale.y, 0f));
                 return;
             }
             bar.GetWorldCorners(Corners);
-            // barTop takes the y of the stamina bar's bottom-left corner; x is the midpoint of
+            // barBottom takes the y of the stamina bar's bottom-left corner; x is the midpoint of
             // bottom-left and top-right, the bar's horizontal centre.
-            float barTop = Corners[0].y;
+            float barBottom = Corners[0].y;
             float x = (Corners[0].x + Corners[2].x) * 0.5f;
-            icons.GetWorldCorners(Corners);
+            buildIcons.GetWorldCorners(Corners);
             float iconsTop = Corners[1].y; // coin haut-gauche des icônes
             // The line is centred halfway between the two heights: with 200 and 140 it sits at y =
             // 170, in the bar's z plane.
-            UiKit.MoveTo(rt, new Vector3(x, (barTop + iconsTop) * 0.5f, bar.position.z));
+            UiKit.MoveTo(rt, new Vector3(x, (barBottom + iconsTop) * 0.5f, bar.position.z));
         }
 
         /// <summary>Recharge les icônes et surbrillances depuis la hotbar courante.</summary>
