@@ -7,12 +7,14 @@
  * destroys the object through the scene.
  */
 using HarmonyLib;
+using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace ValheimCreativeMenu
 {
-    internal sealed class CreativeCell : MonoBehaviour, UnityEngine.EventSystems.IPointerClickHandler, UnityEngine.EventSystems.IEventSystemHandler, UnityEngine.EventSystems.IPointerEnterHandler, UnityEngine.EventSystems.IPointerExitHandler, UnityEngine.EventSystems.IBeginDragHandler, UnityEngine.EventSystems.IDragHandler, UnityEngine.EventSystems.IEndDragHandler
+    internal sealed class CreativeCell : MonoBehaviour, IPointerClickHandler, IPointerEnterHandler, IPointerExitHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
         /// <summary>
         /// Null until the first Bind. Click and drag start ignore a null entry, but hover passes it
@@ -22,10 +24,10 @@ namespace ValheimCreativeMenu
         internal RectTransform Rect;
         internal Image Background;
         internal Image Icon;
-        internal TMPro.TextMeshProUGUI Fallback;
+        internal TextMeshProUGUI Fallback;
         internal Image Favorite;
-        internal TMPro.TextMeshProUGUI HotbarNumber;
-        internal TMPro.TextMeshProUGUI DlcTag;
+        internal TextMeshProUGUI HotbarNumber;
+        internal TextMeshProUGUI DlcTag;
         internal GameObject Selection;
         internal CreativeGrid Grid;
         private bool _hovered;
@@ -51,17 +53,17 @@ namespace ValheimCreativeMenu
             Background.color = _hovered ? UiKit.SlotHover : UiKit.SlotTint;
         }
 
-        public void OnPointerClick(UnityEngine.EventSystems.PointerEventData e) { if (Entry != null) { Grid.RaiseClick(Entry, e); } }
-        public void OnPointerEnter(UnityEngine.EventSystems.PointerEventData e) { _hovered = true; Background.color = UiKit.SlotHover; Grid.RaiseHover(Entry); }
-        public void OnPointerExit(UnityEngine.EventSystems.PointerEventData e) { _hovered = false; Background.color = UiKit.SlotTint; Grid.RaiseHover(null); }
+        public void OnPointerClick(PointerEventData e) { if (Entry != null) { Grid.RaiseClick(Entry, e); } }
+        public void OnPointerEnter(PointerEventData e) { _hovered = true; Background.color = UiKit.SlotHover; Grid.RaiseHover(Entry); }
+        public void OnPointerExit(PointerEventData e) { _hovered = false; Background.color = UiKit.SlotTint; Grid.RaiseHover(null); }
 
         /// <summary>
         /// Only the left button starts a drag; move and end events are forwarded whatever the
         /// button.
         /// </summary>
-        public void OnBeginDrag(UnityEngine.EventSystems.PointerEventData e) { if (Entry != null && e.button == UnityEngine.EventSystems.PointerEventData.InputButton.Left) Grid.RaiseDrag(Entry, e, DragPhase.Begin); }
-        public void OnDrag(UnityEngine.EventSystems.PointerEventData e) { Grid.RaiseDrag(Entry, e, DragPhase.Move); }
-        public void OnEndDrag(UnityEngine.EventSystems.PointerEventData e) { Grid.RaiseDrag(Entry, e, DragPhase.End); }
+        public void OnBeginDrag(PointerEventData e) { if (Entry != null && e.button == PointerEventData.InputButton.Left) Grid.RaiseDrag(Entry, e, DragPhase.Begin); }
+        public void OnDrag(PointerEventData e) { Grid.RaiseDrag(Entry, e, DragPhase.Move); }
+        public void OnEndDrag(PointerEventData e) { Grid.RaiseDrag(Entry, e, DragPhase.End); }
     }
     internal static class CreativeDecor
     {

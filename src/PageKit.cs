@@ -149,7 +149,7 @@ namespace ValheimCreativeMenu
                 text.margin = new Vector4(inset, 0f, 8f, 0f);
             }
             button.onClick.AddListener(() => { UiKit.PlayClick(); clicked(); });
-            y += RowH + 0f;
+            y += RowH;
             return button;
         }
 

@@ -114,7 +114,7 @@ internal static class CreatureLevels
     /// Cached star image from the base HUD; while it is still null it is looked up again on each
     /// call.
     /// </summary>
-    private static UnityEngine.UI.Image _starTemplate;
+    private static Image _starTemplate;
     private const string StarPrefix = "CreativeStar";
     private const string BossStarsName = "CreativeBossStars";
     private const float BossStarScale = 1.7f;
