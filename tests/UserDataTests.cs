@@ -4,6 +4,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -184,6 +185,8 @@ namespace ValheimCreativeMenu.Tests
             OpenMenu(world, "Building");
             world.Run("click Cell middle");
             world.Run("frame 10");
+            // The write runs in the background, so its warning may come after the frames.
+            SpinWait.SpinUntil(() => world.Log.Any(l => l.StartsWith("[Warning") && l.Contains("UserData.txt")), 10000);
             Assert.Contains(world.Log, l => l.StartsWith("[Warning") && l.Contains("UserData.txt"));
 
             Directory.Delete(DataFile(world));
